@@ -1,0 +1,269 @@
+using System;
+using System.Runtime.CompilerServices;
+using System.Text;
+
+namespace CsSCPOH
+{
+	///-------------------------------------------------------------------------------------------------
+	/// <summary>	Serialize manager.  </summary>
+	///-------------------------------------------------------------------------------------------------
+
+	public class SCPOHSerializeManager
+	{
+		protected Boolean _useCompress;
+		private const int HeaderSize = 7;
+		private Encoding s_sjis = Encoding.GetEncoding("SHIFT-JIS");
+		protected cssys.ByteBuffer _buffer = null;
+		protected bool _isWritting = false;
+
+		public SCPOHSerializeManager()
+		{
+			;
+		}
+
+		public void SerializeOpenNoCompress()
+		{
+			SerializeOpen(false);
+		}
+
+		public void SerializeOpen(Boolean useCompress=true)
+		{
+			if (_buffer != null)
+				return;
+			_isWritting = true;
+			_useCompress = useCompress;
+			_buffer = new cssys.ByteBuffer(8192);
+		}
+
+		public void WritePacket(SPacketClass packet)
+		{
+			if (_buffer==null) 
+				return;
+			if (_isWritting) {
+				//パッケージ名を入力
+				_buffer.PutString(packet.Name, s_sjis);
+				//パッケージIDを入力
+				_buffer.PutShort(packet.PacketId);
+				//パッケージの内容を入力
+				WritePValue("", packet.Fields);
+			}
+		}
+
+		public void DeserializeOpen(byte[] data, int size=-1)
+		{
+			if (_buffer!=null)
+				return;
+			if (size<0)
+				size = data.Length;
+			_isWritting = false;
+			//magic
+
+			if (data.Length < HeaderSize || data[0] != 0xbc || data[1] != 0xde) {
+				_buffer = null;
+			} else {
+				//書き込み時のハッシュを読み込む
+				var s_xxhash_src = BitConverter.ToInt32(data, 3);
+				//書き込み時のフラグによって処理中身を切り替える
+				int s_xxhash_dst;
+				if (data[2] != 0) {
+					//異なっている場合、bytesをデコードして設定する必要がある
+					//データサイズ
+					var rsize = data.Length - 7;
+					//新しいデータ領域
+					byte[] target = new byte[rsize];
+					System.Buffer.BlockCopy(data, 7, target, 0, rsize);
+					//デコード
+					target = cssys.SLZ4.Decompress(target);
+					_buffer = new cssys.ByteBuffer(target, 0);
+					//ハッシュを新しい結果から計算する
+					s_xxhash_dst = cssys.XXHash.GetXXHash(target);
+				} else {
+					//同一の場合、単にcssys.ByteBufferの既存クラスを流用
+					_buffer = new cssys.ByteBuffer(data, 7);
+					//ハッシュを引数で受けた、ソースから計算
+					s_xxhash_dst = cssys.XXHash.GetXXHash(data, 7);
+				}
+				//ハッシュの比較（send/recv間でエラーがあるか調査する）
+				//書き込み元のハッシュと、読み込んだ結果のハッシュの、比較を行なう
+				if (s_xxhash_src != s_xxhash_dst) {
+					_buffer = null;
+				}
+			}
+		}
+
+		public SPacketClass ReadPacket()
+		{
+			if (_buffer == null)
+				return null;
+			if (!_isWritting) {
+				var packetName = _buffer.GetString(s_sjis);
+				var packetID = _buffer.GetShort();
+				var packet = new SPacketClass(packetName, packetID);
+				String a;
+				var b = ReadPValue(out a);
+				packet.SetFields(b.Hash);
+				return packet;
+			} { 
+				return null;
+			}
+		}
+
+		public byte[] Close()
+		{
+			byte[] _data = null;
+			if (_buffer!=null) {
+				if (_isWritting) {
+					//書き込んだデータを[_data]にぶち込む
+					//ファイルサイズは、Readの形式と同じようにしとく．
+					_data = _buffer.ToArray();
+					//ハッシュ生成とエンコードは失敗前提で最後にやるように処理順を変更
+					byte[] head = new byte[7];
+					var s_hash = BitConverter.GetBytes(cssys.XXHash.GetXXHash(_data));
+					//マジックコード
+					head[0] = 0xbc;
+					head[1] = 0xde;
+					//ハッシュだけ最後に，少なくとも計算せねば確認に立たない．
+					//処理の効率化、メモリの無駄遣いが無い、も出来る。
+					head[3] = s_hash[0];
+					head[4] = s_hash[1];
+					head[5] = s_hash[2];
+					head[6] = s_hash[3];
+					//圧縮を行うかどうかで分岐
+					if (_useCompress) {
+						head[2] = 1;
+						//LZ4圧縮
+						_data = cssys.SLZ4.Compress(_data, false);
+					} else {
+						head[2] = 0;
+					}
+					//ヘッダー情報を先頭に加えて返却させる
+					_data = cssys.BytesUtil.CatBytes(head, _data);
+				}
+			}
+			_buffer = null;
+			return _data;
+		}
+
+		protected void WritePValue(string name, PValue value)
+		{
+			PValue.VType vtype = value.Type;
+
+			//書き込む
+			cssys.ByteBuffer wbf = _buffer;
+			if (name.Length > 0) {
+				wbf.PutBool(true); //入力値を書き込む．
+				wbf.PutString(name, s_sjis);
+			} else {
+				wbf.PutBool(false);
+			}
+			wbf.PutByte((byte)vtype);
+			switch (vtype) {
+			case PValue.VType.Null:
+				break;
+			case PValue.VType.Bool:
+				wbf.PutBool(value.Bool);
+				break;
+			case PValue.VType.Byte:
+				wbf.PutByte(value.Byte);
+				break;
+			case PValue.VType.Short:
+				wbf.PutShort(value.Short);
+				break;
+			case PValue.VType.Int:
+				wbf.PutInt(value.Int);
+				break;
+			case PValue.VType.Long:
+				wbf.PutLong(value.Long);
+				break;
+			case PValue.VType.Float:
+				wbf.PutFloat(value.Float);
+				break;
+			case PValue.VType.Double:
+				wbf.PutDouble(value.Double);
+				break;
+			case PValue.VType.String:
+				wbf.PutString(value.String, Encoding.Unicode);
+				break;
+			case PValue.VType.Bytes:
+				wbf.PutBytes(value.Bytes);
+				break;
+			case PValue.VType.Array: {
+					var s = value.Array;
+					wbf.PutInt(s.Count);
+					foreach (var item in s) {
+						WritePValue("", item);
+					}
+					break;
+				}
+			case PValue.VType.Hash: {
+					var s = value.Hash;
+					wbf.PutInt(s.Count);
+					foreach (var item in s) {
+						WritePValue(item.Key, item.Value);
+					}
+					break;
+				}
+			}
+
+		
+		}
+
+		protected PValue ReadPValue(out string name)
+		{
+			RuntimeHelpers.EnsureSufficientExecutionStack();
+			//string name
+			cssys.ByteBuffer rbf = _buffer;
+			if (rbf.GetBool())
+				name = rbf.GetString(s_sjis);
+			else
+				name = null;
+
+			//Type
+			var vt = (PValue.VType)rbf.GetByte();
+			switch (vt) {
+			case PValue.VType.Null:
+				return new PValue();
+			case PValue.VType.Bool:
+				return new PValue(rbf.GetBool());
+			case PValue.VType.Byte:
+				return new PValue(rbf.GetByte());
+			case PValue.VType.Short:
+				return new PValue(rbf.GetShort());
+			case PValue.VType.Int:
+				return new PValue(rbf.GetInt());
+			case PValue.VType.Long:
+				return new PValue(rbf.GetLong());
+			case PValue.VType.Float:
+				return new PValue(rbf.GetFloat());
+			case PValue.VType.Double:
+				return new PValue(rbf.GetDouble());
+			case PValue.VType.String:
+				return new PValue(rbf.GetString(Encoding.Unicode));
+			case PValue.VType.Bytes:
+				return new PValue(rbf.GetBytes());
+			case PValue.VType.Array: {
+					var s = rbf.GetInt();
+					var a = new CsSCPOH.PVArray();
+					for (var i = 0; i < s; i++) {
+						string dmy;
+						var v = ReadPValue(out dmy);
+						a.Add(v);
+					}
+					return new PValue(a);
+				}
+			case PValue.VType.Hash: {
+					var s = rbf.GetInt();
+					var a = new CsSCPOH.PVHash();
+					for (var i = 0; i < s; i++) {
+						string key;
+						var v = ReadPValue(out key);
+						a.Add(key, v);
+					}
+					return new PValue(a);
+				}
+			default: 
+				throw new System.InvalidOperationException("Illegal type!");
+			}
+		}		
+	}
+}
