@@ -16,6 +16,11 @@ namespace CsSCPOH
 		protected cssys.ByteBuffer _buffer = null;
 		protected bool _isWritting = false;
 
+		static SCPOHSerializeManager()
+		{
+			Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+		}
+
 		public SCPOHSerializeManager()
 		{
 			;

@@ -222,6 +222,7 @@ namespace CsCodeEncryptor
         {
             if(_encData != null)
             {
+                var _encData = (byte[])this._encData.Clone();
                 var aesCrypt = CreateAesCrypt();
                 int last     = 12595025 - (sbyte)_key[16];
                 int rand     = (sbyte)_key[0];
