@@ -5,6 +5,16 @@ namespace cssys
 {
 	public static class SFiles
 	{
+		/// <summary>The whole file as UTF-8 text, or null when it cannot be read.</summary>
+		public static string ReadTextFile(string path)
+		{
+			try {
+				return File.ReadAllText(path);
+			} catch (Exception) {
+				return null;
+			}
+		}
+
 		/// <summary>The whole file, or null when it cannot be read.</summary>
 		public static byte[] ReadBinaryFile(string path)
 		{

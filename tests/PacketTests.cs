@@ -3,25 +3,25 @@ using Xunit;
 
 public class PacketTests
 {
-	static SPacketClass AllTypes()
+	static APacket AllTypes()
 	{
 		var inner = new PVHash();
 		inner.Add("k", "v");
 		var array = new PVArray();
 		array.Add(1);
 		array.Add(inner);
-		var packet = new SPacketClass("Values", 7);
-		packet.Set("bool", true);
-		packet.Set("byte", (byte)200);
-		packet.Set("short", (short)-3);
-		packet.Set("int", 123456);
-		packet.Set("long", 1L << 40);
-		packet.Set("float", 1.5f);
-		packet.Set("double", -2.25);
-		packet.Set("string", "日本語 text");
-		packet.Set("bytes", new byte[] { 1, 2, 3 });
-		packet.Set("array", array);
-		packet.Set("null", new PValue());
+		var packet = new APacket("Values", 7);
+		packet.SetObject("bool", true);
+		packet.SetObject("byte", (byte)200);
+		packet.SetObject("short", (short)-3);
+		packet.SetObject("int", 123456);
+		packet.SetObject("long", 1L << 40);
+		packet.SetObject("float", 1.5f);
+		packet.SetObject("double", -2.25);
+		packet.SetObject("string", "日本語 text");
+		packet.SetObject("bytes", new byte[] { 1, 2, 3 });
+		packet.SetObject("array", array);
+		packet.SetObject("null", new PValue());
 		return packet;
 	}
 
@@ -33,7 +33,7 @@ public class PacketTests
 		var writer = new SCPOHSerializeManager();
 		writer.SerializeOpen(compress);
 		writer.WritePacket(AllTypes());
-		writer.WritePacket(new SPacketClass("Second", 8));
+		writer.WritePacket(new APacket("Second", 8));
 		var data = writer.Close();
 
 		var reader = new SCPOHSerializeManager();
@@ -69,5 +69,29 @@ public class PacketTests
 		var reader = new SCPOHSerializeManager();
 		reader.DeserializeOpen(data);
 		Assert.Null(reader.ReadPacket());
+	}
+}
+
+public class APacketValueTests
+{
+	[Fact]
+	public void ArraysBooleansAndNullsArrive()
+	{
+		var packet = new APacket("Marks", 1);
+		packet.SetObject("breakpoints", new[] { 3, 5, 8 });
+		packet.SetObject("lines", new[] { "a", "b" });
+		packet.SetObject("checked", true);
+		packet.SetObject("title", null);
+		var writer = new SCPOHSerializeManager();
+		writer.SerializeOpen();
+		writer.WritePacket(packet);
+		var reader = new SCPOHSerializeManager();
+		reader.DeserializeOpen(writer.Close());
+		var read = reader.ReadPacket();
+		Assert.Equal(new[] { 3, 5, 8 }, read.GetInts("breakpoints"));
+		Assert.Equal(new[] { "a", "b" }, read.GetArray("lines").Select(v => v.String));
+		Assert.True(read.GetBoolean("checked"));
+		Assert.Null(read.GetBoolean("title"));
+		Assert.Null(read.GetString("title"));
 	}
 }

@@ -40,7 +40,7 @@ namespace CsSCPOH
 			_buffer = new cssys.ByteBuffer(8192);
 		}
 
-		public void WritePacket(SPacketClass packet)
+		public void WritePacket(APacket packet)
 		{
 			if (_buffer==null) 
 				return;
@@ -96,14 +96,14 @@ namespace CsSCPOH
 			}
 		}
 
-		public SPacketClass ReadPacket()
+		public APacket ReadPacket()
 		{
 			if (_buffer == null)
 				return null;
 			if (!_isWritting) {
 				var packetName = _buffer.GetString(s_sjis);
 				var packetID = _buffer.GetShort();
-				var packet = new SPacketClass(packetName, packetID);
+				var packet = new APacket(packetName, packetID);
 				String a;
 				var b = ReadPValue(out a);
 				packet.SetFields(b.Hash);

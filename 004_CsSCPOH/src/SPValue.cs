@@ -105,6 +105,11 @@ namespace CsSCPOH
 		}
 		public void Set(System.Object v)
 		{
+			if (v == null) {
+				_type = VType.Null;
+				_value = null;
+				return;
+			}
 			var type = v.GetType();
 			if (s_types.ContainsKey(type)) {
 				_type = s_types[type];
@@ -123,7 +128,7 @@ namespace CsSCPOH
 				case VType.Array:
 					if (type == typeof(PVArray)) _value = v;
 					else {
-						var bv = (List<System.Object>)v;
+						var bv = (IEnumerable)v;
 						var av = new CsSCPOH.PVArray();
 						foreach (var a1 in bv) av.Add(a1);
 						_value = av;
@@ -310,6 +315,8 @@ namespace CsSCPOH
 			{typeof(Byte[])	, VType.Bytes},
 			{typeof(PVArray), VType.Array},
 			{typeof(List<System.Object>), VType.Array},
+			{typeof(Int32[]), VType.Array},
+			{typeof(String[]), VType.Array},
 			{typeof(PVHash)	, VType.Hash},
 			{typeof(Dictionary<string, System.Object>), VType.Hash},
 		};

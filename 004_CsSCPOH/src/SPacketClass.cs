@@ -7,7 +7,7 @@ namespace CsSCPOH
 	///-------------------------------------------------------------------------------------------------
 	/// <summary>	Packet class.  </summary>
 	///-------------------------------------------------------------------------------------------------
-	public class SPacketClass : IEnumerable<KeyValuePair<string, PValue>>
+	public class APacket : IEnumerable<KeyValuePair<string, PValue>>
 	{
 		//名前
 		protected string _name;
@@ -17,17 +17,17 @@ namespace CsSCPOH
 		protected PValue _fieldsValue;
 		protected PVHash _fields;
 		
-		public SPacketClass()
+		public APacket()
 			: this("AnnonymousPacket")
 		{
 		}
 
-		public SPacketClass(SPacketClass packet)
+		public APacket(APacket packet)
 			: this(packet.Name, packet.PacketId)
 		{
 		}
 
-		public SPacketClass(string name, Int16 packetId=0)
+		public APacket(string name, Int16 packetId=0)
 		{
 			_name = name;
 			_packetId = packetId;
@@ -68,7 +68,7 @@ namespace CsSCPOH
 		{
 			get { return _fieldsValue; }
 		}
-		public void Set(string name, object v)
+		public void SetObject(string name, object v)
 		{
 			_fields.Add(name, v);
 		}
@@ -82,6 +82,11 @@ namespace CsSCPOH
 		public Boolean GetBool(string key)
 		{
 			return this._fields[key].Bool;
+		}
+		public Boolean? GetBoolean(string key)
+		{
+			var v = this._fields[key];
+			return v.Type == PValue.VType.Null ? null : v.Bool;
 		}
 		public Byte GetByte(string key)
 		{
@@ -119,6 +124,14 @@ namespace CsSCPOH
 		public PVArray GetArray(string key)
 		{
 			return this._fields[key].Array;
+		}
+		public IEnumerable<Int32> GetInts(string key)
+		{
+			var array = this._fields[key].Array;
+			if (array == null)
+				yield break;
+			foreach (var v in array)
+				yield return v.Int;
 		}
 		public PVHash GetHash(string key)
 		{

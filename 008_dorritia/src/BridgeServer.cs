@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using CsCPOH;
+using CsSCPOH;
 using CsSHttpServer;
 using cssys;
 using System.Net;

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
-using CsCPOH;
+using CsSCPOH;
 using CsSHttpServer;
 using cssys;
 

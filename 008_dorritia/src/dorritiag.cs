@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using CsCPOH;
+using CsSCPOH;
 using CsSHttpServer;
 using cssys;
 

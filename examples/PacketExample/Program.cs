@@ -3,14 +3,14 @@
 using System;
 using CsSCPOH;
 
-var packet = new SPacketClass("Example", 1);
+var packet = new APacket("Example", 1);
 foreach (var arg in args)
 {
 	var pair = arg.Split('=', 2);
 	if (pair.Length == 2 && int.TryParse(pair[1], out var n))
-		packet.Set(pair[0], n);
+		packet.SetObject(pair[0], n);
 	else
-		packet.Set(pair[0], pair.Length == 2 ? pair[1] : "");
+		packet.SetObject(pair[0], pair.Length == 2 ? pair[1] : "");
 }
 
 var writer = new SCPOHSerializeManager();
