@@ -200,7 +200,7 @@ public class SInputData
             case InputType.Number:
                 {
                 var result = _calcMain.Calculate(input, false);
-                return result is double;
+                return result is decimal;
                 }
             default:
                 return false;

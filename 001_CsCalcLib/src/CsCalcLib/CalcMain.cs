@@ -19,10 +19,10 @@ namespace CsCalcLib {
             }
             /// <summary>
             /// This reverses ToSerialString. The numeric type comes before the first colon, so
-            /// "2:abc" gives Id with the text "abc".
+            /// "2:abc" gives Id with the text "abc", and "1:12:30" gives Date with "12:30".
             /// </summary>
             public Token(string serialString) {
-                var data = serialString.Split(':');
+                var data = serialString.Split(':', 2);
                 this.type = (TokenType)int.Parse(data[0]);
                 this.token = data[1];
             }

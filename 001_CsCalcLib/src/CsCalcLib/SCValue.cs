@@ -385,9 +385,10 @@ public class SCValue
 
     private decimal Rounding(decimal v)
     {
-        // Negative values give a negative remainder, so they always reach Floor; e.g. -2.5 becomes
-        // -3.
+        // Negative values give a negative remainder, so it is taken from the next whole number
+        // below; e.g. -2.5 stays -2.5 and -2.99999999999999999999999999 becomes -3.
         decimal tmp = v % 1;
+        if (tmp < 0) tmp += 1;
         if (tmp <= Fraction)
             return DecimalEx.Floor(v, 0);
         if (tmp >= UFraction)
