@@ -26,5 +26,27 @@ namespace cssys
 		{
 			return RefType.GetMethods(Flags(nonPublic, inherited));
 		}
+
+		public IEnumerable<ConstructorInfo> EnumConstructors(bool nonPublic)
+		{
+			return RefType.GetConstructors(BindingFlags.Public | BindingFlags.Instance | (nonPublic ? BindingFlags.NonPublic : 0));
+		}
+
+		/// <summary>The properties, inherited ones included; non-public ones too when nonPublic.</summary>
+		public IEnumerable<PropertyInfo> EnumPropertys(bool nonPublic)
+		{
+			return RefType.GetProperties(Flags(nonPublic, true));
+		}
+
+		/// <summary>The fields (an enum's members are its static fields), inherited ones included; non-public ones too when nonPublic.</summary>
+		public IEnumerable<FieldInfo> EnumFields(bool nonPublic)
+		{
+			return RefType.GetFields(Flags(nonPublic, true));
+		}
+
+		public object CreateInstance()
+		{
+			return Activator.CreateInstance(RefType);
+		}
 	}
 }

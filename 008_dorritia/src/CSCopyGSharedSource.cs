@@ -15,7 +15,7 @@ namespace dorritia {
 
 		public DummyCloudDrive(string regionCode) {
 			_environmentVariables= new SEnvironmentVariables.SEnvironmentVariables(false);
-			_cloudDrive = new SCloudDrive(url:"");
+			_cloudDrive = new SCloudDrive("");
 		}
 
 		public string CurrentDirectory {

@@ -506,12 +506,12 @@ namespace dorritia {
 		protected List<DebugVariable> GetDebugVariablesFromStack(SStack targetStack) {
 			// At global scope the Local list stays empty so globals are not listed twice.
 			if(targetStack != _interpreter.GlobalStack) {
-				_variables = AddDebugVariables(targetStack.GetAllVariables(dupCheck:true));
+				_variables = AddDebugVariables(targetStack.GetAllVariables(isRecursive:true));
 			}
 			else {
 				_variables = new List<DebugVariable>();
 			}
-			_globalVariables = AddDebugVariables(_interpreter.GlobalStack.GetAllVariables(dupCheck:false));
+			_globalVariables = AddDebugVariables(_interpreter.GlobalStack.GetAllVariables(isRecursive:false));
 			return new List<DebugVariable>(){
 					new DebugVariable("Local",			"",string.Empty,_variables)
 				,	new DebugVariable("Global",			"",string.Empty,_globalVariables)

@@ -1,6 +1,5 @@
 using System.Runtime.CompilerServices;
 using SConsoleInput;
-using CsSys;
 
 namespace dorritia
 {

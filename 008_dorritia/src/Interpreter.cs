@@ -172,7 +172,7 @@ namespace dorritia
             _saveDebugger = null;
         }
 
-        internal void Polling(SyntaxBase syntax, int levelUpDown, bool isCoprocessing = false)
+        internal void Polling(SyntaxBase syntax, int levelUpDown = 0, bool isCoprocessing = false)
         {
             if (_abort)
             {

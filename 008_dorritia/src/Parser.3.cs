@@ -1532,7 +1532,7 @@ namespace dorritia
 						// Assumes the numbered special variables follow _1 consecutively in the
 						// enum. A value of 2 selects the member two places after _1. Reordering
 						// the enum changes which variable each number maps to.
-						CurrentSemanticValue.expr = new SExpressionReferenceVariable(script, (SExpressionReferenceVariable.SpecialVariable)((int)SExpressionReferenceVariable.SpecialVariable._1 + ValueStack[ValueStack.Depth-1].iv));
+						CurrentSemanticValue.expr = new SExpressionReferenceVariable(script, (SExpressionReferenceVariable.SpecialVariable)((int)SExpressionReferenceVariable.SpecialVariable.Dol0 + ValueStack[ValueStack.Depth-1].iv));
 						CurrentSemanticValue.expr.Location = LocationStack[LocationStack.Depth-1];
 					}
 				}

@@ -37,7 +37,7 @@ namespace dorritia
                 {
                     // Object Hash type does not return a codable type.
                     // But check if the property is static one.
-                    SysProperty sysPropertyCheck = _systemObjectType.GetProperty(_id);
+                    SysProperty sysPropertyCheck = _systemObjectType.GetProperty(_id, null);
                     if (sysPropertyCheck == null)
                     {
                         _valueType = _thisExpr.ValueType.ForcedValueType; // return a property type
@@ -50,7 +50,7 @@ namespace dorritia
                 }
                 else if (_systemObjectType != null)
                 {
-                    SysProperty sysProperty = _systemObjectType.GetProperty(_id);
+                    SysProperty sysProperty = _systemObjectType.GetProperty(_id, null);
                     if (sysProperty != null)
                     {
                         // A static property must be reached through its type, not through an
@@ -133,7 +133,7 @@ namespace dorritia
                     else
                     {
                         // Check system object
-                        SysProperty sysProperty = _systemObjectType.GetProperty(_id);
+                        SysProperty sysProperty = _systemObjectType.GetProperty(_id, null);
                         if (sysProperty == null)
                         {
                             // no properties found on hash object.
@@ -141,7 +141,7 @@ namespace dorritia
                         }
                         else
                         {
-                            result = thisValue.SystemObject.GetValue(_script, _id);
+                            result = thisValue.SystemObject.GetValue(_script, _id, null);
                         }
                     }
 
@@ -165,7 +165,7 @@ namespace dorritia
                 }
                 else if(_systemObjectType != null)
                 {
-                    result = thisValue.SystemObject.GetValue(_script, _id);
+                    result = thisValue.SystemObject.GetValue(_script, _id, null);
                 }
                 else
                 {
@@ -187,7 +187,7 @@ namespace dorritia
             {
                 // No object expression: read the global system property directly.
                 SysProperty sysProperty = SystemObjectManager.GetSystemProperty(_id);
-                SValue result = sysProperty.GetValue(_script);
+                SValue result = sysProperty.GetValue(_script, null, null);
 
                 // Update a value type.
                 _valueType = result.Type;
@@ -253,7 +253,7 @@ namespace dorritia
             }
             else if (_systemObjectType != null)
             {
-                thisValue.SystemObject.SetValue(_script, _id, value);
+                thisValue.SystemObject.SetValue(_script, _id, value, null);
             }
             else
             {

@@ -25,7 +25,7 @@ namespace dorritia
         /// </summary>
         public override bool CheckValid()
         {
-            SysProperty sysProperty = _thisType.GetProperty(_id);
+            SysProperty sysProperty = _thisType.GetProperty(_id, null);
             if (sysProperty != null)
             {
                 if (!sysProperty.IsStatic)

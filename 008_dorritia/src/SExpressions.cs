@@ -26,7 +26,7 @@ namespace dorritia
             // The block is captured when the node is built, so the unbound-local check walks the
             // scopes in effect where the expression was parsed, not where it runs.
             _currentBlock = _script.CurrentBlock;
-            if( type <= ExpressionType.External)
+            if( type <= ExpressionType.EXPRS_2)
             {
                 throw new ArgumentException("Invalid expression type '" + type + "'");
             }
@@ -99,7 +99,7 @@ namespace dorritia
                     SExpressionReferenceVariable exRef = (SExpressionReferenceVariable)_exprs[0];
                     if( exRef.IsGlobalAccess == false)
                     {
-                        if( exRef.RawVariable.BlockStatement == null || exRef.RawVariable.BlockStatement.BlockType ==BlockType.Normal)
+                        if( exRef.RawVariable.BlockStatement == null || exRef.RawVariable.BlockStatement.BlockType ==BlockType.Global)
                         {
                             bool inFunction = false;
                             SBlockStatement block;

@@ -249,7 +249,7 @@ namespace dorritia
                 {
                     return false;
                 }
-                return File.Exists(_path) || System.IO.Directory.Exists(_path);
+                return System.IO.File.Exists(_path) || System.IO.Directory.Exists(_path);
             }
         }
 

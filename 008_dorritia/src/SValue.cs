@@ -3,7 +3,6 @@ using System.Text;
 using System.Reflection;
 using System.Linq;
 using System.Text.RegularExpressions;
-using SSystem;
 using System.Collections.Generic;
 using cssys;
 
@@ -1150,12 +1149,12 @@ namespace dorritia
                             // A system object type with a static compare(T, T) method is ordered
                             // by the sign of its result. Only when there is no such method is the
                             // operator method ">" called.
-                            SystemObjectType type = values[0].Type.SystemObjectType;
-                            SType[] argTypes = new SType[] { new SType(type), new SType(type) };
-                            if (type.GetMethodWithParameters("compare", argTypes) != null)
+                            SystemObjectType sysType = values[0].Type.SystemObjectType;
+                            SType[] argTypes = new SType[] { new SType(sysType), new SType(sysType) };
+                            if (sysType.GetMethodWithParameters("compare", argTypes) != null)
                             {
                                 SValue[] svalues = new SValue[] { values[0], values[1] };
-                                return new SValue(script, (type.CallStaticMethod(script, "compare", svalues).Integer > 0));
+                                return new SValue(script, (sysType.CallStaticMethod(script, "compare", svalues).Integer > 0));
                             }
                             return values[0].SystemObject.SystemObjectType.CallStaticMethod(script, ">", values[0], values[1]);
                     }
@@ -1170,12 +1169,12 @@ namespace dorritia
                         case STypes.Path:
                             return new SValue(script, values[0].Path >= values[1].Path);
                         case STypes.SystemObject:
-                            SystemObjectType type = values[0].Type.SystemObjectType;
-                            SType[] argTypes = new SType[] { new SType(type), new SType(type) };
-                            if (type.GetMethodWithParameters("compare", argTypes) != null)
+                            SystemObjectType sysType = values[0].Type.SystemObjectType;
+                            SType[] argTypes = new SType[] { new SType(sysType), new SType(sysType) };
+                            if (sysType.GetMethodWithParameters("compare", argTypes) != null)
                             {
                                 SValue[] svalues = new SValue[] { values[0], values[1] };
-                                return new SValue(script, (type.CallStaticMethod(script, "compare", svalues).Integer >= 0));
+                                return new SValue(script, (sysType.CallStaticMethod(script, "compare", svalues).Integer >= 0));
                             }
                             return values[0].SystemObject.SystemObjectType.CallStaticMethod(script, ">=", values[0], values[1]);
                     }
@@ -1190,12 +1189,12 @@ namespace dorritia
                         case STypes.Path:
                             return new SValue(script, values[0].Path < values[1].Path);
                         case STypes.SystemObject:
-                            SystemObjectType type = values[0].Type.SystemObjectType;
-                            SType[] argTypes = new SType[] { new SType(type), new SType(type) };
-                            if (type.GetMethodWithParameters("compare", argTypes) != null)
+                            SystemObjectType sysType = values[0].Type.SystemObjectType;
+                            SType[] argTypes = new SType[] { new SType(sysType), new SType(sysType) };
+                            if (sysType.GetMethodWithParameters("compare", argTypes) != null)
                             {
                                 SValue[] svalues = new SValue[] { values[0], values[1] };
-                                return new SValue(script, (type.CallStaticMethod(script, "compare", svalues).Integer < 0));
+                                return new SValue(script, (sysType.CallStaticMethod(script, "compare", svalues).Integer < 0));
                             }
                             return values[0].SystemObject.SystemObjectType.CallStaticMethod(script, "<", values[0], values[1]);
                     }
@@ -1210,12 +1209,12 @@ namespace dorritia
                         case STypes.Path:
                             return new SValue(script, values[0].Path <= values[1].Path);
                         case STypes.SystemObject:
-                            SystemObjectType type = values[0].Type.SystemObjectType;
-                            SType[] argTypes = new SType[] { new SType(type), new SType(type) };
-                            if (type.GetMethodWithParameters("compare", argTypes) != null)
+                            SystemObjectType sysType = values[0].Type.SystemObjectType;
+                            SType[] argTypes = new SType[] { new SType(sysType), new SType(sysType) };
+                            if (sysType.GetMethodWithParameters("compare", argTypes) != null)
                             {
                                 SValue[] svalues = new SValue[] { values[0], values[1] };
-                                return new SValue(script, (type.CallStaticMethod(script, "compare", svalues).Integer <= 0));
+                                return new SValue(script, (sysType.CallStaticMethod(script, "compare", svalues).Integer <= 0));
                             }
                             return values[0].SystemObject.SystemObjectType.CallStaticMethod(script, "<=", values[0], values[1]);
                     }

@@ -1,6 +1,5 @@
 using System;
 using assembly = System.Reflection.Assembly;
-using cscpoh;
 
 namespace dorritia
 {

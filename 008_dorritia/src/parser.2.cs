@@ -1,7 +1,6 @@
 using System;
 using System.CodeDom.Compiler;
 using QUT.Gppg;
-using static dorritia.CsSC;
 
 
 namespace dorritia

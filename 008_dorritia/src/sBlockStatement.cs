@@ -242,7 +242,7 @@ namespace dorritia
 				return t;
 			}
 			// システム関数/プロアティ検索
-			SPropertyInfoBase prop = SystemObjectManager.GetSystemProperty(name);
+			SysProperty prop = SystemObjectManager.GetSystemProperty(name);
 			if (prop != null)
 			{
 				SExpressionPropertyReference spr = new SExpressionPropertyReference(_script, null, name);

@@ -1,5 +1,3 @@
-using SCloudDrive;
-using SCloudDrive.FS;
 using SEnvironmentVariables;
 using System.Diagnostics.CodeAnalysis;
 using System.Web;
@@ -22,7 +20,7 @@ namespace SCloudDriveSdk
         /// <summary>
         /// ドライブ情報。
         /// </summary>
-        SCloudDrive.SCloudDrive CloudDrive { get; }
+        SCloudDrive CloudDrive { get; }
         //######################################################################
         /// <summary>
         /// 環境変数群。

@@ -1,12 +1,48 @@
+using System;
+using dorritia;
+
 namespace scopy2
 {
 	class Program
 	{
 		/// <summary>
-		/// Entry point. It does nothing and the process exits with code 0.
+		/// Entry point: scopy2 [--debugger IP:PORT] SCRIPT [ARGS...] runs SCRIPT with ARGS as its
+		/// ARGS, its output on stdout and its errors on stderr. The exit code is 0, or 1 when the
+		/// script does not parse or its run fails. With --debugger the run waits for the debugger
+		/// page served on IP:PORT.
 		/// </summary>
-		static void Main(string[] args)
+		static int Main(string[] args)
 		{
+			string debugger = null;
+			if (args.Length > 1 && args[0] == "--debugger")
+			{
+				debugger = args[1];
+				args = args[2..];
+			}
+			if (args.Length == 0)
+			{
+				Console.Error.WriteLine("usage: scopy2 [--debugger IP:PORT] SCRIPT [ARGS...]");
+				return 2;
+			}
+			SystemObjectManager.SetSystemObjectTypes();
+			var pluginError = PluginManager.Manager.LoadPlugins(PluginManager.Manager.BaseDir);
+			if (pluginError != null)
+			{
+				Console.Error.WriteLine(pluginError);
+			}
+			var script = new Script(args[1..]);
+			script.OutputDelegateManager.AddNotifyDelegate(Console.Write);
+			script.OutputDelegateManager.AddErrorDelegate(Console.Error.Write);
+			var failed = script.SetScriptCodeFromFile(args[0]) != 0 || script.Parse() != 0;
+			if (!failed)
+			{
+				failed = !new Interpreter(script, debugger != null, debugger).Run();
+			}
+			foreach (var notify in script.Notifies.AllNotifies)
+			{
+				Console.Error.WriteLine(notify.Message);
+			}
+			return failed ? 1 : 0;
 		}
 	}
 }
