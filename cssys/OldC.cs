@@ -116,7 +116,7 @@ namespace cssys
 				case 's': {
 						arg = NextArg();
 						numeric = false;
-						body = arg == null ? "(null)" : Convert.ToString(arg, CultureInfo.InvariantCulture);
+						body = arg == null ? "(null)" : arg is bool b ? (b ? "true" : "false") : Convert.ToString(arg, CultureInfo.InvariantCulture);
 						if (precision >= 0 && precision < body.Length)
 							body = body.Substring(0, precision);
 						break;

@@ -97,7 +97,6 @@ namespace dorritia
                         errors.Add(new SValue(newScript, notify.Message));
                     }
                     result.Hash[new SValue(newScript, "errors")] = new SValue(newScript, errors);
-                    Environment.Exit(-1);
                 }
                 else
                 {

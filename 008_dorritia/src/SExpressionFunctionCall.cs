@@ -65,7 +65,8 @@ namespace dorritia
 
         public void SetArguments(List<SExpressionBase> args)
         {
-            _args = args;
+            // The parser gives null for an empty argument list.
+            _args = args ?? new List<SExpressionBase>();
         }
 
         public SFunction Function
@@ -78,7 +79,8 @@ namespace dorritia
                 _function = value;
                 if (value != null)
                 {
-                    _valueType = new SType(_function.ReturnType);
+                    // A recursive call is met before the function's return type is known.
+                    _valueType = _function.ReturnType != null ? new SType(_function.ReturnType) : new SType(STypes.RuntimeEvaluate);
                 }
                 else
                 {

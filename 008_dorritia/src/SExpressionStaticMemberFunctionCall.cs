@@ -43,7 +43,8 @@ namespace dorritia
         ///==========================================================================
         public void SetArguments(List<SExpressionBase> args)
         {
-            _args = args;
+            // The parser gives null for an empty argument list.
+            _args = args ?? new List<SExpressionBase>();
         }
 
         ///==========================================================================

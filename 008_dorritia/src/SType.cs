@@ -16,7 +16,7 @@ namespace dorritia
         /// <summary>
         /// Indexed by (int)STypes in ToString, so this order must follow the STypes declaration.
         /// </summary>
-        static string[] s_typeNames = { "Null", "RuntimeEvaluate", "bool", "int", "number", "string", "Regex", "Path", "Filter", "function", "Array", "Hash", "SystemObject", "SystemFunction", "SystemFunctions" };
+        static string[] s_typeNames = { "Null", "RuntimeEvaluate", "bool", "int", "number", "string", "Regex", "Path", "function", "Array", "Hash", "SystemObject", "SystemFunction", "SystemFunctions" };
         static Dictionary<Type, STypes> s_types = new Dictionary<Type, STypes>();
         static SystemObjectType _stringSystemObjectType = null;
         static SystemObjectType _pathSystemObjectType = null;

@@ -1252,7 +1252,7 @@ namespace dorritia
                     }
                     break;
                 case ExpressionType.Match:
-                    if (values[0].Type.Type == STypes.Regex)
+                    if (values[1].Type.Type == STypes.Regex)
                     {
                         string value = values[0].String;
                         Regex regex = values[1].Regex;

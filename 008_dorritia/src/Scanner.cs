@@ -182,9 +182,9 @@ public Script Script { get; set; }
 	public void SetSource(List<string> lines, int position)
 	{
 		SetSource((IList<string>)lines);
-		buffer.Pos = position;
-		code = '\n';
-		GetCode();
+		// Read up to position: the line buffer learns its lines as it reads them.
+		while (readPos < position && code != ScanBuff.EndOfFile)
+			GetCode();
 	}
 
 	/// <summary>The position after the last token.</summary>

@@ -139,6 +139,8 @@ namespace dorritia
 
             this._iscopy = script._iscopy;
             _outputDelegateManager = script._outputDelegateManager;
+
+            CurrentSwitchValue = new SValue(this);
         }
 
         /// <summary>
@@ -336,6 +338,8 @@ namespace dorritia
             {
                 fp = SPath2.FromPath(importDirs[dirIndex++] + "/" + filePath, _iscopy.ICloudDrive);
             }
+            // The file read is the one found.
+            destFP = SCopy.ConvertDestinationDriveDir(fp, this.CurrentFileDirectory!);
             try
             {
                 List<string> ls = new List<string>();

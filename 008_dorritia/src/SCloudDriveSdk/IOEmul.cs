@@ -31,6 +31,9 @@ namespace SCloudDriveSdk
 		public delegate cssys.FindFirstFileReturn FindFirstAction(SPath2 path, cssys.FileKind kind, bool isLastItem);
 		public delegate cssys.FindFirstFileReturn FindFirstAction2(SPath2 path, cssys.FileKind kind, ref SPath2 renamedPath, bool isLastItem);
 
+		/// <summary>Set when an action answers Quit: the walk stops at every level.</summary>
+		private bool _quit;
+
 		/// <summary>
 		/// Walks dir, passing subfolders first and then files to action. Returns how many entries
 		/// were passed, or null when the folder can't be listed or a folder answered FileFound.
@@ -38,6 +41,7 @@ namespace SCloudDriveSdk
 		public int? FindFirstFile(string dir, bool procDir, bool subDir, FindFirstAction action, bool firstCall = true)
 		{
             int count = 0;
+            if(firstCall) _quit = false;
 
             var p = SPath2.FromPath(dir, null);
             var wildcard = "*";
@@ -72,6 +76,7 @@ namespace SCloudDriveSdk
 				    // folder gets true.
 				    var rv = action(SPath2.FromPath(subDir2, null), cssys.FileKind.Directory, (dindex++ >= dlast && flast < 0));
 					++count;
+					if(rv == cssys.FindFirstFileReturn.Quit) { _quit = true; return count; }
 					if(rv == cssys.FindFirstFileReturn.FileFound)
                     {
 						// For a folder, FileFound ends the search with null. For a file or a
@@ -91,6 +96,7 @@ namespace SCloudDriveSdk
 						    {
 							    count += rlen2.Value;
 						    }
+						    if(_quit) return count;
 						}
                     }
                 }
@@ -99,6 +105,7 @@ namespace SCloudDriveSdk
             {
 		        var rv = action(SPath2.FromPath(file, null), cssys.FileKind.File, (findex++ >= flast));
 				++count;
+				if(rv == cssys.FindFirstFileReturn.Quit) { _quit = true; return count; }
 				if(rv == cssys.FindFirstFileReturn.FileFound)
                 {
 					throw new OperationCanceledException();

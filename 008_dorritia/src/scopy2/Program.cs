@@ -6,18 +6,22 @@ namespace scopy2
 	class Program
 	{
 		/// <summary>
-		/// Entry point: scopy2 [--debugger IP:PORT] SCRIPT [ARGS...] runs SCRIPT with ARGS as its
-		/// ARGS, its output on stdout and its errors on stderr. The exit code is 0, or 1 when the
-		/// script does not parse or its run fails. With --debugger the run waits for the debugger
-		/// page served on IP:PORT.
+		/// Entry point: scopy2 [--debugger IP:PORT] [-I DIR]... SCRIPT [ARGS...] runs SCRIPT with
+		/// ARGS as its ARGS, its output on stdout and its errors on stderr; imports are looked for
+		/// beside the importing file, then in each DIR. The exit code is 0, or 1 when the script
+		/// does not parse or its run fails. With --debugger the run waits for the debugger page
+		/// served on IP:PORT.
 		/// </summary>
 		static int Main(string[] args)
 		{
 			string debugger = null;
-			if (args.Length > 1 && args[0] == "--debugger")
+			var importDirs = new System.Collections.Generic.List<string>();
+			for (; args.Length > 1 && (args[0] == "--debugger" || args[0] == "-I"); args = args[2..])
 			{
-				debugger = args[1];
-				args = args[2..];
+				if (args[0] == "-I")
+					importDirs.Add(System.IO.Path.GetFullPath(args[1]));
+				else
+					debugger = args[1];
 			}
 			if (args.Length == 0)
 			{
@@ -33,6 +37,7 @@ namespace scopy2
 			var script = new Script(args[1..]);
 			script.OutputDelegateManager.AddNotifyDelegate(Console.Write);
 			script.OutputDelegateManager.AddErrorDelegate(Console.Error.Write);
+			importDirs.ForEach(script.AddImportSearchDir);
 			var failed = script.SetScriptCodeFromFile(args[0]) != 0 || script.Parse() != 0;
 			if (!failed)
 			{
