@@ -1286,7 +1286,7 @@ namespace dorritia
 						ret = (SExpressionReferenceValue)script.PopSyntax();
 						SExpressionReferenceValue member = new SExpressionReferenceValue(new SValue(script, ValueStack[ValueStack.Depth-1].function.Name), false);
 						member.IsStatic = true;
-						if(script.CurrentHash.Elements.ContainsKey(member)){
+						if(script.CurrentHash.Elements[member] != ret){
 							script.Notifies.OutError(LocationStack[LocationStack.Depth-2], "The static member named '%s' has been defined already.", ValueStack[ValueStack.Depth-1].function.Name);
 							yyerrok();
 						}

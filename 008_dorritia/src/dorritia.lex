@@ -67,10 +67,10 @@
 			GetCode();
 	}
 
-	/// <summary>The position after the last token.</summary>
+	/// <summary>The position of the next character to read.</summary>
 	public int currentPos()
 	{
-		return tokEPos;
+		return readPos;
 	}
 
 	protected override bool yywrap()
@@ -200,6 +200,9 @@
 		int start = text.IndexOf('"') + 1;
 		var path = text.Substring(start, text.IndexOf('"', start) - start);
 		yylloc = Location();
+		// The importing file resumes on the next line.
+		if (code == '\n')
+			GetCode();
 		// On success the imported file's lines are this scanner's source from here on.
 		if (Script.ImportScriptCodeFromFile(yylloc, path) != 0)
 			Parser.LineNumber++;
@@ -216,7 +219,7 @@ STRCHAR [^\"\\\n]|\\.
 \n                                         { Parser.LineNumber++; }
 "//"[^\n]*                                 { }
 "/*"([^*]|\*+[^*/])*\*+"/"                 { CountLines(yytext); }
-^{WS}import{WS}\"[^\"\n]*\"[^\n]*\n?       { Import(); }
+^{WS}import{WS}\"[^\"\n]*\"[^\n]*          { Import(); }
 "##"                                       { return Token(Tokens.SHARP); }
 "#syntax"                                  { return Token(Tokens.PSYNTAX); }
 {ID}                                       { return Word(); }
