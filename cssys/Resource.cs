@@ -1,7 +1,12 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Resources;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace cssys
 {
@@ -23,6 +28,41 @@ namespace cssys
 			var memory = new MemoryStream();
 			stream.CopyTo(memory);
 			return memory.ToArray();
+		}
+
+		/// <summary>The file URI of a path.</summary>
+		public static Uri Uri(SPath file)
+		{
+			return new Uri(file.FullPath);
+		}
+
+		/// <summary>The WPF resources of the running program whose names match the regular expression filter, as pack URIs.</summary>
+		public static IEnumerable<Uri> EnumerateResourceFiles(string filter)
+		{
+			return EnumerateResourceFiles(Assembly.GetEntryAssembly(), filter);
+		}
+
+		/// <summary>The same for the DLL of that name (with or without ".dll") beside the program.</summary>
+		public static IEnumerable<Uri> EnumerateResourceFiles(string dllName, string filter)
+		{
+			var name = dllName.EndsWith(".dll", StringComparison.OrdinalIgnoreCase) ? dllName[..^4] : dllName;
+			return EnumerateResourceFiles(Assembly.Load(new AssemblyName(name)), filter);
+		}
+
+		private static IEnumerable<Uri> EnumerateResourceFiles(Assembly assembly, string filter)
+		{
+			var regex = new Regex(filter, RegexOptions.IgnoreCase);
+			var assemblyName = assembly.GetName().Name;
+			var uris = new List<Uri>();
+			foreach (var resources in assembly.GetManifestResourceNames().Where(n => n.EndsWith(".g.resources", StringComparison.Ordinal))) {
+				using var reader = new ResourceReader(assembly.GetManifestResourceStream(resources));
+				foreach (DictionaryEntry entry in reader) {
+					var path = (string)entry.Key;
+					if (regex.IsMatch(path))
+						uris.Add(new Uri($"pack://application:,,,/{assemblyName};component/{path}"));
+				}
+			}
+			return uris;
 		}
 
 		public static string ReadTextResource(string resourcePath, string encodingName, Type anchor)

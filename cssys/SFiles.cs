@@ -15,11 +15,12 @@ namespace cssys
 			}
 		}
 
-		/// <summary>The whole file, or null when it cannot be read.</summary>
-		public static byte[] ReadBinaryFile(string path)
+		/// <summary>The first length bytes of the file (-1: the whole file), or null when it cannot be read.</summary>
+		public static byte[] ReadBinaryFile(string path, int length = -1)
 		{
 			try {
-				return File.ReadAllBytes(path);
+				var data = File.ReadAllBytes(path);
+				return length < 0 || length >= data.Length ? data : data[..length];
 			} catch (Exception) {
 				return null;
 			}

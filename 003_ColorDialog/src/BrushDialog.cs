@@ -220,6 +220,7 @@ namespace ColorDialog
 			SPath fname = SPath.FromApplicationDataDirectoryBase("SSysCommon/Pallet.bin");
 
 			try {
+				System.IO.Directory.CreateDirectory(fname.Directory);
 				ByteBuffer bb = new ByteBuffer(8192);
 				// The count is cast to ushort, so more than 65535 entries would wrap around. Any
 				// write failure is silently dropped.
