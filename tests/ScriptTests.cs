@@ -4,7 +4,7 @@ using Xunit;
 /// <summary>Each job of the language, run from scopy2 on a script of its own.</summary>
 public class ScriptTests
 {
-	static readonly string ProgramDir = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../008_dorritia/src/scopy2/bin",
+	public static readonly string ProgramDir = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../008_dorritia/src/scopy2/bin",
 		new DirectoryInfo(AppContext.BaseDirectory).Parent.Name, "net10.0"));
 
 	public static (int Code, string Out, string Err) Run(string dir, string script, params string[] args)

@@ -134,9 +134,12 @@ public class SHttpServer : SimpleHttpServer, ISimpleHttpServer
    {
       Listener?.OnWebsocketStarted();
    }
+   /// <summary>A listener that answers true has ended the session: the server closes.</summary>
    public void OnWebsocketClosed( string reason )
    {
-      Listener?.OnWebsocketClosed( reason );
+      if( Listener?.OnWebsocketClosed( reason ) == true ) {
+         Close();
+      }
    }
    public void OnWebsocketError( Exception exception )
    {
@@ -144,7 +147,7 @@ public class SHttpServer : SimpleHttpServer, ISimpleHttpServer
    }
    /// <summary>
    /// One message holds one packet. The listener answers true (handled), false (not handled) or
-   /// null (handled, and the page ends the session); nothing further is done here with either.
+   /// null (the page has ended the session: the server closes).
    /// </summary>
    public void OnWebsocketReceivedBinary( byte[] bytes )
    {
@@ -157,11 +160,15 @@ public class SHttpServer : SimpleHttpServer, ISimpleHttpServer
       }
       IProtocolBase? protocol;
       lock( s_protocols ) { s_protocols.TryGetValue( packet.Name, out protocol ); }
+      bool? handled;
       if( protocol?.NewObject() is Packet typed ) {
          typed.SetFields( packet.Fields.Hash );
-         Listener?.OnReceivedPacket( typed );
+         handled = Listener?.OnReceivedPacket( typed );
       } else {
-         Listener?.OnReceivedPacket( packet );
+         handled = Listener?.OnReceivedPacket( packet );
+      }
+      if( handled == null ) {
+         Close();
       }
    }
    public void OnWebsocketReceivedText( string text )

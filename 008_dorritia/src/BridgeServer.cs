@@ -80,7 +80,7 @@ namespace dorritia
             this._httpServer = new SHttpServer( "/res/insert_main.html",
                     "/res/",
                     ipAddressAndPort == null ? null : "http://" + ipAddressAndPort + "/",
-                    ipAddressAndPort != null );
+                    ipAddressAndPort != null && !ipAddressAndPort.StartsWith( "127." ) && !ipAddressAndPort.StartsWith( "localhost" ) );
             this._httpServer.IndexPagePath = "/res/index.html";
             this._httpServer.ResourceType = typeof( BridgeServer );
             this._httpServer.PacketSize = 1024 * 1024;                          // 1MB.

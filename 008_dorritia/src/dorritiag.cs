@@ -89,7 +89,7 @@ namespace dorritia {
 		}
 
 		public override IProtocolBase NewObject() {
-			return new PTableItem();
+			return new PTableItems();
 		}
 
 		public void AddItem(PTableItem item) {
