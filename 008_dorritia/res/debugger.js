@@ -246,7 +246,7 @@ const handlers = {
 	SelectFileView(f) { handlers.SetFileText(f); },
 	SetFileText(f) {
 		fileId = f.fileId;
-		lines = f.text.replace(/\r/g, "").split("\n");
+		lines = f.text.replace(/\r/g, "").replace(/\n$/, "").split("\n");
 		hitLine = cursorLine = errorLine = -1;
 		breakpoints = new Set(); bookmarks = new Set();
 		$("filename").textContent = fileNames[fileId] || "Source";
