@@ -46,6 +46,8 @@ public class HttpServerTests
 		var server = new SimpleHttpServer($"http://127.0.0.1:{port}/");
 		server.SimpleListener = new FileListener { Server = server };
 		server.Start();
+		// Start returns before the listener thread listens.
+		SpinWait.SpinUntil(() => server.IsConnected, 10000);
 		try
 		{
 			using var http = new HttpClient();
@@ -116,6 +118,8 @@ public class HttpServerTests
 		server.SetDirectorySettingsFromResource("resources/http_settings.txt");
 		server.Listener = listener;
 		server.Start();
+		// Start returns before the listener thread listens.
+		SpinWait.SpinUntil(() => server.IsConnected, 10000);
 		try
 		{
 			using var http = new HttpClient();
