@@ -63,16 +63,21 @@ public class SHttpServer : SimpleHttpServer, ISimpleHttpServer
       }
    }
 
-   /// <summary>The resource path that a URL path maps to, with the match; null when none does.</summary>
-   private string? MapUrl( string url, out Match? match )
+   /// <summary>
+   /// The resource path that a URL path maps to, with the match and the path inside the folder
+   /// (group 1, else the whole URL path); null when none does.
+   /// </summary>
+   private string? MapUrl( string url, out Match? match, out string matchUrl )
    {
       foreach( var (regex, folder) in _directories ) {
          match = regex.Match( url );
          if( match.Success ) {
-            return folder + ( match.Groups.Count > 1 ? match.Groups[1].Value : url );
+            matchUrl = match.Groups.Count > 1 ? match.Groups[1].Value : url;
+            return folder + matchUrl;
          }
       }
       match = null;
+      matchUrl = url;
       return null;
    }
 
@@ -110,13 +115,13 @@ public class SHttpServer : SimpleHttpServer, ISimpleHttpServer
    public void OnHttpRequested( string url, HttpListenerRequest request, HttpListenerResponse response )
    {
       var path = url == "/" && IndexPagePath != null ? IndexPagePath : url;
-      var resourcePath = MapUrl( path, out var match );
+      var resourcePath = MapUrl( path, out var match, out var matchUrl );
       if( match != null ) {
          var groups = match.Groups.Cast<Group>().Select( g => g.Value ).ToArray();
          var parameters = request.QueryString.AllKeys.Where( k => k != null ).ToDictionary( k => k!, k => request.QueryString[k]! );
          // The listener answers the request itself, or names the resource to serve (an SPath),
          // or leaves it to the directory settings (null).
-         var result = Listener?.OnHttpAction( url, request, response, match.Groups.Count > 1 ? match.Groups[1].Value : path, groups, parameters );
+         var result = Listener?.OnHttpAction( url, request, response, matchUrl, groups, parameters );
          if( result is SPath file ) {
             resourcePath = file.Path;
          } else if( result != null ) {
@@ -191,7 +196,7 @@ public class SHttpServer : SimpleHttpServer, ISimpleHttpServer
       }
       var ext = resourcePath.GetFileExtension();
       if( InsertFilePath != null && ( ext == "html" || ext == "htm" ) ) {
-         var insertPath = MapUrl( InsertFilePath, out _ );
+         var insertPath = MapUrl( InsertFilePath, out _, out _ );
          var inserted = insertPath == null ? null : Resource.ReadTextResource( insertPath, "UTF-8", ResourceType! );
          if( inserted == null ) {
             return "The insert file '" + InsertFilePath + "' is not found.";
