@@ -18,10 +18,10 @@ namespace cssys
 		{
 			return BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance
 				| (nonPublic ? BindingFlags.NonPublic : 0)
-				| (inherited ? BindingFlags.FlattenHierarchy : BindingFlags.DeclaredOnly);
+				| (inherited ? 0 : BindingFlags.DeclaredOnly);
 		}
 
-		/// <summary>The static and instance methods, non-public ones too when nonPublic, and those of the base types when inherited.</summary>
+		/// <summary>The static and instance methods, non-public ones too when nonPublic, and the base types' instance methods when inherited.</summary>
 		public IEnumerable<MethodInfo> EnumMethods(bool nonPublic, bool inherited)
 		{
 			return RefType.GetMethods(Flags(nonPublic, inherited));
@@ -32,13 +32,13 @@ namespace cssys
 			return RefType.GetConstructors(BindingFlags.Public | BindingFlags.Instance | (nonPublic ? BindingFlags.NonPublic : 0));
 		}
 
-		/// <summary>The properties, inherited ones included; non-public ones too when nonPublic.</summary>
+		/// <summary>The properties, inherited instance ones included; non-public ones too when nonPublic.</summary>
 		public IEnumerable<PropertyInfo> EnumPropertys(bool nonPublic)
 		{
 			return RefType.GetProperties(Flags(nonPublic, true));
 		}
 
-		/// <summary>The fields (an enum's members are its static fields), inherited ones included; non-public ones too when nonPublic.</summary>
+		/// <summary>The fields (an enum's members are its static fields), inherited instance ones included; non-public ones too when nonPublic.</summary>
 		public IEnumerable<FieldInfo> EnumFields(bool nonPublic)
 		{
 			return RefType.GetFields(Flags(nonPublic, true));

@@ -22,7 +22,11 @@ public class ScriptTests
 		using var process = Process.Start(info);
 		var output = process.StandardOutput.ReadToEndAsync();
 		var error = process.StandardError.ReadToEndAsync();
-		process.WaitForExit();
+		if (!process.WaitForExit(60000))
+		{
+			process.Kill(true);
+			Assert.Fail("scopy2 did not exit");
+		}
 		return (process.ExitCode, output.Result, error.Result);
 	}
 
@@ -63,7 +67,10 @@ public class ScriptTests
 			printf("%d %d %s %s %s\n", 1 << 4, 256 >> 2, 1 < 2 && 2 <= 2, 3 > 4 || 3 >= 3, !(1 == 1) || 1 != 1);
 			printf("%s %s %s %s\n", 5 is number, "s" is string, (string)12 + "x", -n);
 			printf("%s %s %s\n", i > 2 ? "big" : "small", v ?? "default", "aBBc" in r);
-			""", "1 5 x\ty 8 c.txt\n9 9 3 2 7 5 -7\n16 64 true true false\n1 1 12x -2.5\nbig default true\n");
+			var node = %{ next: %{ next: null } }; var steps = 0;
+			while (node != null) { node = node.next; steps++; }
+			printf("%s %s %s %s %d\n", [1] == null, %{ a: 1 } != null, [1, 2] == [1, 2], [1] != [2], steps);
+			""", "1 5 x\ty 8 c.txt\n9 9 3 2 7 5 -7\n16 64 true true false\n1 1 12x -2.5\nbig default true\nfalse true true true 2\n");
 	}
 
 	[Fact]
@@ -78,7 +85,10 @@ public class ScriptTests
 			var plus = (x, y) => { return x + y; };
 			printf("%d %d %d %d %d %d\n", add(1), add(1, 2), sum(1, 2, 3, 4), fact(5), twice(4), plus(2, 3));
 			nothing();
-			""", "11 3 10 120 8 5\n");
+			function fib(n) { if (n < 2) { return n; } return fib(n - 1) + fib(n - 2); }
+			function down(n) { print("<"); if (n > 0) { down(n - 1); } printf("%d>", n); }
+			printf("%d ", fib(10)); down(2); print("\n");
+			""", "11 3 10 120 8 5\n55 <<<0>1>2>\n");
 	}
 
 	[Fact]
@@ -152,7 +162,9 @@ public class ScriptTests
 			print(d.upper + "\n");
 			d.upper = "max";
 			printf("%s %d %s\n", d.name, Animal.count, Animal.kind());
-			""", "rex! speaks woof\nREX!\nmax 1 animal\n");
+			class Node { v = 0; next = null; constructor(a, n) { this.v = a; this.next = n; } function sum() { var s = 0; if (this.next != null) { s = this.next.sum(); } return s + this.v; } }
+			printf("%d\n", new Node(1, new Node(10, null)).sum());
+			""", "rex! speaks woof\nREX!\nmax 1 animal\n11\n");
 	}
 
 	[Fact]
@@ -178,7 +190,12 @@ public class ScriptTests
 			foreach (v in numbers(3)) { printf("%d ", v); }
 			var all = @[numbers(4)];
 			printf("%d %d\n", all.count, all[3]);
-			""", "0 10 20 4 30\n");
+			function fib(n) { if (n < 2) { return n; } return fib(n - 1) + fib(n - 2); }
+			function fibs() { yield fib(10); yield fib(6); }
+			foreach (v in fibs()) { printf("%d ", v); break; }
+			var left = numbers(5);
+			print("end\n");
+			""", "0 10 20 4 30\n55 end\n");
 	}
 
 	[Fact]
@@ -251,7 +268,8 @@ public class ScriptTests
 			var d = new DateTime(2024, 1, 5);
 			printf("%s %d %s %s\n", sb.toString(), sb.length, Math.max(3, 7), Math.PI > 3);
 			printf("%d %s %s %s\n", d.year, d.dayOfWeek, DayOfWeek.Monday, Path.getFileName("/a/b/c.txt"));
-			""", "abcd 4 7 true\n2024 Friday Monday c.txt\n");
+			printf("%s %s\n", d.dayOfWeek == DayOfWeek.Friday, d.dayOfWeek != DayOfWeek.Friday);
+			""", "abcd 4 7 true\n2024 Friday Monday c.txt\ntrue false\n");
 	}
 
 	[Fact]
@@ -281,8 +299,8 @@ public class ScriptTests
 		var plugin = Path.Combine(ProgramDir, "../../../../../../tests/SamplePlugin/bin", new DirectoryInfo(AppContext.BaseDirectory).Parent.Name, "net10.0/SamplePlugin.dll");
 		File.Copy(plugin, Path.Combine(program, "SamplePlugin.dll"));
 		var dir = Dir();
-		File.WriteAllText(Path.Combine(dir, "main.txt"), "var g = new Greeter(\"bob\");\nprint(g.greet() + \" \" + shout(\"hey\") + \"\\n\");\n");
-		Assert.Equal((0, "hello bob HEY!\n", ""), RunProgram(program, dir, "main.txt"));
+		File.WriteAllText(Path.Combine(dir, "main.txt"), "var g = new Greeter(\"bob\");\nvar h = new Greeter(\"bob\");\nprint(g.greet() + \" \" + shout(\"hey\") + \"\\n\");\nprintf(\"%s %s\\n\", g == g, g == h);\n");
+		Assert.Equal((0, "hello bob HEY!\ntrue false\n", ""), RunProgram(program, dir, "main.txt"));
 	}
 
 	[Fact]

@@ -65,7 +65,7 @@ namespace dorritia
             }
             if (threadDelegate != null)
             {
-                _thread = new Thread(threadDelegate);
+                _thread = new Thread(threadDelegate) { IsBackground = true };
             }
             else
             {
@@ -210,11 +210,11 @@ namespace dorritia
             _stacks.Push(stack);
         }
 
-        public void PopStack()
+        public SStack PopStack()
         {
             if (_stacks.Count > 0)
             {
-                _stacks.Pop();
+                return _stacks.Pop();
             }
             else
             {

@@ -194,22 +194,29 @@ namespace dorritia
         internal SStack PushBlock(SBlockStatement blockStatement)
         {
             SStack stack;
+            var cached = blockStatement.CurrentStack;
             if (_coprocesses.Count == 0)
             {
                 // A block's stack is created once, cached on the block, and reused on every later
-                // push of that block. A new stack's parent is the stack that is current when it is
-                // created.
-                stack = blockStatement.CurrentStack == null ? this.CreateStackFromBlock(blockStatement) : blockStatement.CurrentStack;
+                // push of that block while it is not running. A block that is still running (a
+                // recursive call) gets a stack of its own, and PopBlock binds the outer one again.
+                // A new stack's parent is the stack that is current when it is created.
+                stack = cached == null || cached.IsRunning ? this.CreateStackFromBlock(blockStatement) : cached;
                 blockStatement.CurrentStack = stack;
                 _stacks.Push(stack);
             }
             else
             {
                 var coprocess = _coprocesses.Peek();
-                stack = blockStatement.CurrentStack == null ? coprocess.CreateStackFromBlock(blockStatement) : blockStatement.CurrentStack;
+                stack = cached == null || cached.IsRunning ? coprocess.CreateStackFromBlock(blockStatement) : cached;
                 blockStatement.CurrentStack = stack;
                 coprocess.PushStack(stack);
             }
+            if (stack != cached)
+            {
+                stack.OuterStack = cached;
+            }
+            stack.IsRunning = true;
             return stack;
         }
 
@@ -218,13 +225,12 @@ namespace dorritia
             // The emptiness check reads the interpreter's own stacks in both branches.
             if (_stacks.Count > 0)
             {
-                if (_coprocesses.Count == 0)
+                var stack = _coprocesses.Count == 0 ? _stacks.Pop() : _coprocesses.Peek().PopStack();
+                stack.IsRunning = false;
+                if (stack.OuterStack != null && stack.OuterStack.IsRunning)
                 {
-                    _stacks.Pop();
-                }
-                else
-                {
-                    _coprocesses.Peek().PopStack();
+                    stack.Block.CurrentStack = stack.OuterStack;
+                    stack.Block.SetStack(stack.OuterStack);
                 }
             }
             else

@@ -394,6 +394,8 @@ namespace dorritia
                 stack.FilePath = "";
                 stack.LineNo = -1;
             }
+            // A recursive call's this is put back for the caller when it returns.
+            var outerThisValue = _thisValue;
             _thisValue = thisValue == null ? new SValue(interpreter.Script) : thisValue;
             _coprocessInterpreter = interpreter;
             if( _isYield == false)
@@ -416,6 +418,7 @@ namespace dorritia
                         _block.Run(interpreter);
                     }
                     PopFunctionState();
+                    _thisValue = outerThisValue;
                     stack.RestoreCallLocation();
                     if (rambdaStacks != null)
                     {
@@ -429,6 +432,7 @@ namespace dorritia
                 catch (SReturnException e)
                 {
                     PopFunctionState();
+                    _thisValue = outerThisValue;
                     stack.RestoreCallLocation();
                     if (rambdaStacks != null)
                     {

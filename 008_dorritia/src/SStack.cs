@@ -55,6 +55,13 @@ namespace dorritia
             }
         }
 
+        /// <summary>
+        /// True from PushBlock to PopBlock. OuterStack is the block's stack that was cached when
+        /// this one was created for it.
+        /// </summary>
+        internal bool IsRunning { get; set; }
+        internal SStack OuterStack { get; set; }
+
         public SBlockStatement Block
         {
             get

@@ -1097,12 +1097,12 @@ namespace dorritia
                         case STypes.Path:
                             return new SValue(script, values[0].Path.Equals(values[1].Path));
                         case STypes.Array:
-                            return new SValue(script, values[0].Array.SequenceEqual(values[1].Array));
+                            return new SValue(script, values[1].Array != null && values[0].Array.SequenceEqual(values[1].Array));
                         case STypes.Hash:
                             // Compares entries in enumeration order. Two hashes with the same
                             // pairs can compare unequal if their entries enumerate in a different
                             // order.
-                            return new SValue(script, values[0].Hash.SequenceEqual(values[1].Hash));
+                            return new SValue(script, values[1].Hash != null && values[0].Hash.SequenceEqual(values[1].Hash));
                         case STypes.SystemObject:
                             return values[0].SystemObject.CallMethod(script, "equals", values[1]);
                         // For the Null type this compares the raw values by reference. Two nulls
@@ -1125,9 +1125,9 @@ namespace dorritia
                         case STypes.Path:
                             return new SValue(script, !values[0].Path.Equals(values[1].Path));
                         case STypes.Array:
-                            return new SValue(script, !values[0].Array.SequenceEqual(values[1].Array));
+                            return new SValue(script, values[1].Array == null || !values[0].Array.SequenceEqual(values[1].Array));
                         case STypes.Hash:
-                            return new SValue(script, !values[0].Hash.SequenceEqual(values[1].Hash));
+                            return new SValue(script, values[1].Hash == null || !values[0].Hash.SequenceEqual(values[1].Hash));
                         case STypes.SystemObject:
                             return new SValue(script, !values[0].SystemObject.CallMethod(script, "equals", values[1]).Bool);
                         case STypes.Null:

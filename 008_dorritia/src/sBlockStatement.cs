@@ -24,7 +24,6 @@ namespace dorritia
 		protected Interpreter _interpreter;
 		protected SStack _currentStack;
 		protected SStack _stack;
-		protected int _pc;
 
 		/// <summary>
 		/// Only these statement types may own a block. The ParentStatement setter checks the
@@ -349,7 +348,7 @@ namespace dorritia
 
 		public override void Run(Interpreter interpreter)
 		{
-			_pc = 0;
+			var pc = 0;
 			_interpreter = interpreter;
 
 			// The array is built on the first run only. Statements added after that are not part
@@ -362,28 +361,24 @@ namespace dorritia
 			// A start address applies to one run only and is then reset to 0.
 			if (_startStatementAddress > 0)
 			{
-				_pc = _startStatementAddress;
+				pc = _startStatementAddress;
 				_startStatementAddress = 0;
 			}
 
 			SStatementBase lastStatement = null;
 			try
 			{
-				while (_pc < _statementArray.Length)
+				while (pc < _statementArray.Length)
 				{
-					lastStatement = _statementArray[_pc];
+					lastStatement = _statementArray[pc];
 
 					RunStatement(lastStatement);
 
-					_pc++;
+					pc++;
 				}
-				// _pc is reset after normal completion and after return. After break, continue,
-				// debugger or uncaught exceptions it still points at the statement that threw.
-				_pc = 0;
 			}
 			catch (SReturnException)
 			{
-				_pc = 0;
 				throw;
 			}
 			catch (SBreakOrContinueException)
