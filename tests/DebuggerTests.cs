@@ -80,35 +80,42 @@ public class DebuggerTests
 		}
 	}
 
-	[Fact]
-	public async Task BreakpointStepWatchAndRunToTheEnd()
+	/// <summary>Starts scopy2 with the debugger on main.txt, one breakpoint and the watches, and returns once its page is served.</summary>
+	static async Task<(Process Process, int Port)> StartDebugger(string script, int breakLine, params string[] watches)
 	{
 		var dir = Directory.CreateTempSubdirectory("scopy2-debug-").FullName;
 		var main = Path.Combine(dir, "main.txt");
-		File.WriteAllText(main, "var x = 1;\nx = x + 1;\nprint(\"x is \" + x);\nvar y = x * 10;\nprint(\"done\");\n");
+		File.WriteAllText(main, script);
 		// Breakpoints and watches come from scb_settings.bin beside the script.
 		var settings = new DebugSettingsManager(main);
-		settings.SetMarks(main, new List<int> { 2 }, new List<int>());
-		settings.WatchExpressions.Add("x * 2");
+		settings.SetMarks(main, new List<int> { breakLine }, new List<int>());
+		settings.WatchExpressions.AddRange(watches);
 		settings.SaveSettings();
 
 		var port = HttpServerTests.FreePort();
 		var info = new ProcessStartInfo("dotnet") { WorkingDirectory = dir, RedirectStandardOutput = true, RedirectStandardError = true };
 		foreach (var arg in new[] { Path.Combine(ScriptTests.ProgramDir, "scopy2.dll"), "--debugger", $"127.0.0.1:{port}", "main.txt" })
 			info.ArgumentList.Add(arg);
-		using var process = Process.Start(info);
+		var process = Process.Start(info);
+		using var http = new HttpClient();
+		string index = null;
+		for (var i = 0; index == null && i < 100; i++)
+		{
+			try { index = await http.GetStringAsync($"http://127.0.0.1:{port}/"); }
+			catch (HttpRequestException) { await Task.Delay(100); }
+		}
+		Assert.Contains("<script src=\"/res/debugger.js\">", index);
+		Assert.Contains("id=\"source\"", index);
+		return (process, port);
+	}
+
+	[Fact]
+	public async Task BreakpointStepWatchAndRunToTheEnd()
+	{
+		var (process, port) = await StartDebugger("var x = 1;\nx = x + 1;\nprint(\"x is \" + x);\nvar y = x * 10;\nprint(\"done\");\n", 2, "x * 2");
+		using var _ = process;
 		try
 		{
-			using var http = new HttpClient();
-			string index = null;
-			for (var i = 0; index == null && i < 100; i++)
-			{
-				try { index = await http.GetStringAsync($"http://127.0.0.1:{port}/"); }
-				catch (HttpRequestException) { await Task.Delay(100); }
-			}
-			Assert.Contains("<script src=\"/res/debugger.js\">", index);
-			Assert.Contains("id=\"source\"", index);
-
 			using var page = new Page(port);
 			page.Send("Start");
 			page.Send("ReadyTextEditor");
@@ -133,6 +140,40 @@ public class DebuggerTests
 			Assert.True(process.WaitForExit(20000));
 			Assert.Equal(0, process.ExitCode);
 			Assert.Equal("x is 2done", process.StandardOutput.ReadToEnd());
+		}
+		finally
+		{
+			if (!process.HasExited)
+				process.Kill(true);
+		}
+	}
+
+	[Fact]
+	public async Task PauseWithRepeatedVariableNames()
+	{
+		var (process, port) = await StartDebugger("var h = %{};\nh[1] = \"num\";\nh[\"1\"] = \"str\";\nloop (i : 2) {\n\tloop (i : 2) {\n\t\tprint($\"{i}\\n\");\n\t}\n}\nprint(\"end\\n\");\n", 6, "h");
+		using var _ = process;
+		try
+		{
+			using var page = new Page(port);
+			page.Send("Start");
+			page.Send("ReadyTextEditor");
+			page.WaitFor("Pause");
+			var rows = Page.Rows(page.Received.Last(p => p.Name == "VariableViewSetItems"));
+			Assert.Equal(2, rows.Count(r => r == "i=0"));
+			Assert.Contains("1=&quot;num&quot;", rows);
+			Assert.Contains("1=&quot;str&quot;", Page.Rows(page.Received.Last(p => p.Name == "WatchViewSetItems")));
+			for (var pauses = 1; pauses < 4; pauses++)
+			{
+				page.Send("Command", ("id", "RunStop"), ("checked", true));
+				page.WaitFor("Pause");
+			}
+			page.Send("Command", ("id", "RunStop"), ("checked", true));
+			page.WaitFor("CloseDebugger");
+			page.Send("End");
+			Assert.True(process.WaitForExit(20000));
+			Assert.Equal(0, process.ExitCode);
+			Assert.EndsWith("end\n", process.StandardOutput.ReadToEnd());
 		}
 		finally
 		{

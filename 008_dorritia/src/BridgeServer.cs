@@ -258,9 +258,9 @@ namespace dorritia
                 tableItem.AddColumn( value );
                 tableItem.AddColumn( variable.Type );
                 // Keys hold the whole parent path, e.g. child "y" of top-level "x" is ":x:y". A
-                // repeated name under one parent makes Dictionary.Add throw ArgumentException.
+                // repeated name under one parent keeps the last such row's value.
                 var valueKey = idName + ":" + key;
-                this._variables.Add( valueKey, value );
+                this._variables[valueKey] = value;
 
                 // A row is flagged as updated when its value differs from the previous refresh or
                 // it did not exist then.
@@ -316,7 +316,7 @@ namespace dorritia
                 // Uses the same path keys and change flags as the variable view, kept in a
                 // separate snapshot.
                 var valueKey = idName + ":" + key;
-                this._watches.Add( valueKey, value );
+                this._watches[valueKey] = value;
 
                 if (this._lastWatches.ContainsKey( valueKey )) {
                     if (this._lastWatches[valueKey] != value)
