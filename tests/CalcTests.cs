@@ -102,6 +102,7 @@ public class CalcTests
 		Assert.Equal((2L, 2.5, 2.5m), (calc.ResultLong, calc.ResultDouble, calc.ResultDecimal));
 		Assert.Equal(new DateTime(2024, 1, 5, 10, 30, 0), calc.Calculate("2024/1/5_10:30"));
 		Assert.Equal(new DateTime(2024, 1, 5, 10, 30, 0), calc.ResultDateTime);
+		Assert.Equal(new DateTime(DateTime.Now.Year, DateTime.Now.Month, 15), calc.Calculate("#15"));
 		Assert.Equal("@3", Calc("@3", calc));
 		Assert.Null(calc.ResultDateTime);
 		var fromNow = calc.Calculate("@3", true);

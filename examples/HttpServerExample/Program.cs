@@ -28,7 +28,7 @@ class FolderListener(SimpleHttpServer server, string folder) : ISimpleHttpServer
 		if (Directory.Exists(path))
 			path = Path.Combine(path, "index.html");
 		response.ContentType = server.GetMimeType(path);
-		var error = path.StartsWith(folder) ? server.SendFileResponse(response, path) : "outside the folder";
+		var error = path.StartsWith(Path.TrimEndingDirectorySeparator(folder) + Path.DirectorySeparatorChar) ? server.SendFileResponse(response, path) : "outside the folder";
 		if (error != null)
 		{
 			response.StatusCode = 404;

@@ -68,8 +68,8 @@ public class SCValue
                 string text = (string)value;
 
                 // A leading minus alone means a negative number; a minus elsewhere, a slash, a
-                // colon or '@' marks a date or time.
-                if(text.Contains('/') || (!text.StartsWith('-') && text.Contains('-')) || text.Contains(':') || text.Contains('@'))
+                // colon, '@' or a leading '#' marks a date or time.
+                if(text.Contains('/') || (!text.StartsWith('-') && text.Contains('-')) || text.Contains(':') || text.Contains('@') || text.StartsWith('#'))
                     SetDateFromString(text);
                 else
                 {
@@ -255,7 +255,7 @@ public class SCValue
 
         int yy = 0, mm = 0, dd = 0, hh = 0, nn = 0, ss = 0;
 
-        if (spl[0].Contains('/') || (!spl[0].StartsWith('-') && spl[0].Contains('-')) || spl.Length > 1)
+        if (spl[0].Contains('/') || (!spl[0].StartsWith('-') && spl[0].Contains('-')) || spl[0].StartsWith('#') || spl.Length > 1)
         {
             string[] ydm = spl[0].Split("/-".ToCharArray());
 
