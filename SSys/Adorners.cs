@@ -88,10 +88,11 @@ namespace SSys
 
 		protected override Visual GetVisualChild(int index) => _child!;
 
+		/// <summary>The child keeps the size it asks for, whatever the owner's size.</summary>
 		protected override Size MeasureOverride(Size constraint)
 		{
 			_child?.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
-			return base.MeasureOverride(constraint);
+			return AdornedElement.RenderSize;
 		}
 
 		protected override Size ArrangeOverride(Size finalSize)
@@ -101,7 +102,7 @@ namespace SSys
 		}
 	}
 
-	/// <summary>A hint: Content's text in a speech balloon pointing at the owner.</summary>
+	/// <summary>A hint: Content's text in a one-line speech balloon pointing at the owner.</summary>
 	public class BallonAdorner : ControlAdorner
 	{
 		public BallonAdorner(FrameworkElement owner, bool isHidden) : base(owner, isHidden, false)
@@ -115,8 +116,8 @@ namespace SSys
 				var balloon = new StackPanel();
 				balloon.Children.Add(new Border() {
 					Background = SDrawing.ColorBrush("#FFFFE1"), BorderBrush = Brushes.Gray, BorderThickness = new Thickness(1),
-					CornerRadius = new CornerRadius(4), Padding = new Thickness(6, 3, 6, 3), MaxWidth = 360,
-					Child = new TextBlock() { Text = value?.ToString(), TextWrapping = TextWrapping.Wrap },
+					CornerRadius = new CornerRadius(4), Padding = new Thickness(6, 3, 6, 3),
+					Child = new TextBlock() { Text = value?.ToString() },
 				});
 				balloon.Children.Add(new System.Windows.Shapes.Polygon() {
 					Points = new PointCollection() { new Point(8, 0), new Point(16, 0), new Point(10, 7) },

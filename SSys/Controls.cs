@@ -13,19 +13,18 @@ namespace SSys
 	public class SDialog : Window
 	{
 		/// <summary>
-		/// The common set-up, called from Loaded: the dialog belongs to the program's active
-		/// window, is centred on it and stays out of the task bar.
+		/// The dialog belongs to the program's active window and is centred on it; WPF takes the
+		/// owner only before ShowDialog.
 		/// </summary>
+		public SDialog()
+		{
+			Owner = Application.Current?.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive && w != this);
+			WindowStartupLocation = WindowStartupLocation.CenterOwner;
+		}
+
+		/// <summary>The common set-up, called from Loaded: the dialog stays out of the task bar.</summary>
 		protected void Initialize()
 		{
-			if (Owner == null) {
-				var owner = Application.Current?.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive && w != this);
-				if (owner != null) {
-					Owner = owner;
-					Left = owner.Left + (owner.ActualWidth - ActualWidth) / 2;
-					Top = owner.Top + (owner.ActualHeight - ActualHeight) / 2;
-				}
-			}
 			ShowInTaskbar = false;
 		}
 	}

@@ -36,7 +36,7 @@ namespace cssys
 			return new Uri(file.FullPath);
 		}
 
-		/// <summary>The WPF resources of the running program whose names match the regular expression filter, as pack URIs.</summary>
+		/// <summary>The WPF resources of the running program whose names match the regular expression filter (all of them without one), as pack URIs.</summary>
 		public static IEnumerable<Uri> EnumerateResourceFiles(string filter)
 		{
 			return EnumerateResourceFiles(Assembly.GetEntryAssembly(), filter);
@@ -51,7 +51,7 @@ namespace cssys
 
 		private static IEnumerable<Uri> EnumerateResourceFiles(Assembly assembly, string filter)
 		{
-			var regex = new Regex(filter, RegexOptions.IgnoreCase);
+			var regex = new Regex(filter ?? "", RegexOptions.IgnoreCase);
 			var assemblyName = assembly.GetName().Name;
 			var uris = new List<Uri>();
 			foreach (var resources in assembly.GetManifestResourceNames().Where(n => n.EndsWith(".g.resources", StringComparison.Ordinal))) {

@@ -98,6 +98,7 @@ namespace SCalcTextBox
             if (typeBox != null)
             {
                 typeBox.Setup();
+                typeBox.Update();
             }
         }
         public string FontFace
@@ -117,6 +118,7 @@ namespace SCalcTextBox
             if (typeBox != null)
             {
                 typeBox.Setup();
+                typeBox.Update();
             }
         }
         public double StartLeft
@@ -136,6 +138,7 @@ namespace SCalcTextBox
             if (typeBox != null)
             {
                 typeBox.Setup();
+                typeBox.Update();
             }
         }
         public double StartTop
@@ -155,6 +158,7 @@ namespace SCalcTextBox
             if (typeBox != null)
             {
                 typeBox.Setup();
+                typeBox.Update();
             }
         }
         public double ButtonMargin
@@ -174,6 +178,7 @@ namespace SCalcTextBox
             if (typeBox != null)
             {
                 typeBox.Setup();
+                typeBox.Update();
             }
         }
         public double SelectionBorderSize
@@ -288,8 +293,8 @@ namespace SCalcTextBox
             {
                 return _selection;
             }
-            // Update walks _buttons. Setting this before Setup has filled the slots reaches null
-            // entries.
+            // Before Setup has filled the slots only the value is kept, and OnLoaded marks the
+            // label.
             set
             {
                 _selection = value;
@@ -305,7 +310,7 @@ namespace SCalcTextBox
             int n = 0;
             foreach (var btn in _buttons)
             {
-                btn.IsSelect = n == (int)_selection;
+                btn?.IsSelect = n == (int)_selection;
                 n++;
             }
 
