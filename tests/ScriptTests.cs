@@ -194,8 +194,11 @@ public class ScriptTests
 			function fibs() { yield fib(10); yield fib(6); }
 			foreach (v in fibs()) { printf("%d ", v); break; }
 			var left = numbers(5);
+			function tree(n) { if (n > 0) { foreach (c in tree(n - 1)) { yield c; } } yield n; }
+			var two = numbers(2); var three = numbers(3);
+			printf("%d %d %d ", @[tree(2)][2], @[two].count, @[three].count);
 			print("end\n");
-			""", "0 10 20 4 30\n55 end\n");
+			""", "0 10 20 4 30\n55 2 2 3 end\n");
 	}
 
 	[Fact]

@@ -19,6 +19,7 @@ namespace dorritia
         protected SFunction _function;
         protected Stack<SStack> _stacks;
         protected Stack<SFunction> _functionStack = new Stack<SFunction>();
+        protected SStack _bodyStack;
 
         protected Thread _thread;
         protected SValue _returnValue;
@@ -161,6 +162,8 @@ namespace dorritia
             _hasNext = hasNext;
             if (hasNext)
             {
+                // A suspended body is still running: another call gets a stack of its own.
+                _bodyStack.IsRunning = true;
                 this.ReleaseMutex();
                 this.Wait();
             }
@@ -195,7 +198,9 @@ namespace dorritia
             }
             // Once it has the turn, the generator restores its function state and registers
             // itself, so CurrentStack and PushBlock act on its stacks.
-            _function.PushFunctionState(_interpreter, IsPropertySetter);
+            // The body keeps its own stack from one turn to the next.
+            _function.PushFunctionState(_interpreter, IsPropertySetter, _bodyStack);
+            _bodyStack = _interpreter.CurrentStack;
             _interpreter.PushCoprocess(this);
             if (!isFunctionStart)
             {

@@ -191,7 +191,7 @@ namespace dorritia
             }
         }
 
-        internal SStack PushBlock(SBlockStatement blockStatement)
+        internal SStack PushBlock(SBlockStatement blockStatement, SStack own = null)
         {
             SStack stack;
             var cached = blockStatement.CurrentStack;
@@ -201,14 +201,14 @@ namespace dorritia
                 // push of that block while it is not running. A block that is still running (a
                 // recursive call) gets a stack of its own, and PopBlock binds the outer one again.
                 // A new stack's parent is the stack that is current when it is created.
-                stack = cached == null || cached.IsRunning ? this.CreateStackFromBlock(blockStatement) : cached;
+                stack = own ?? (cached == null || cached.IsRunning ? this.CreateStackFromBlock(blockStatement) : cached);
                 blockStatement.CurrentStack = stack;
                 _stacks.Push(stack);
             }
             else
             {
                 var coprocess = _coprocesses.Peek();
-                stack = cached == null || cached.IsRunning ? coprocess.CreateStackFromBlock(blockStatement) : cached;
+                stack = own ?? (cached == null || cached.IsRunning ? coprocess.CreateStackFromBlock(blockStatement) : cached);
                 blockStatement.CurrentStack = stack;
                 coprocess.PushStack(stack);
             }
@@ -281,10 +281,10 @@ namespace dorritia
         internal void PushLambdaStacks(Stack<SStack> stacks)
         {
             // The previous list is saved whole, and each block in the new list is pointed at its
-            // stack there.
+            // stack there, the innermost last.
             _saveRambdaStacks.Push(_stacks);
             _stacks = stacks;
-            foreach (var s in stacks)
+            foreach (var s in stacks.Reverse())
             {
                 s.Block.SetStack(s);
             }
@@ -320,6 +320,11 @@ namespace dorritia
             {
                 var coprocess = _coprocesses.Peek();
                 this.PopLambdaStacks();
+                // The caller's blocks read their own stacks again, the innermost last.
+                foreach (var s in _stacks.Reverse())
+                {
+                    s.Block.SetStack(s);
+                }
                 foreach (var v in coprocess.FunctionStack)
                 {
                     _functionStack.Pop();

@@ -113,10 +113,10 @@ namespace dorritia
             }
         }
         /// <summary>
-        /// Coroutine state lives in fields of this instance, so each yield call replaces the state
-        /// of the previous call.
+        /// Each coprocess runs on a thread of its own, so its yields find it here.
         /// </summary>
-        private Coprocess _coprocess;
+        [ThreadStatic]
+        private static Coprocess s_coprocess;
         public SFunction(Script script, string name, List<SVariable> args)
         {
             _script = script;
@@ -457,30 +457,31 @@ namespace dorritia
                     interpreter.PopLambdaStacks();
                 }
                 // Coprosess.
-                _coprocessArgs = args;
                 _coprocessThisValue = thisValue;
                 // Returns the Coprocess value at once. The body runs later in RunWithCoprocess.
-                _coprocess = new Coprocess(new ThreadStart(RunWithCoprocess), this, interpreter, rambdaStacks);
+                Coprocess coprocess = null;
+                coprocess = new Coprocess(new ThreadStart(() => RunWithCoprocess(coprocess, args)), this, interpreter, rambdaStacks);
 
-                _coprocess.IsPropertySetter = _isProperty && args != null;
-                _coprocess.Start();
+                coprocess.IsPropertySetter = _isProperty && args != null;
+                coprocess.Start();
 
-                return new SValue(interpreter.Script, _coprocess);
+                return new SValue(interpreter.Script, coprocess);
             }
         }
         /// <summary>
         /// Blocks until the first resume before binding the arguments. A yield inside a setter is
         /// rejected. An SReturnException ends the body without further action.
         /// </summary>
-        protected void RunWithCoprocess()
+        protected void RunWithCoprocess(Coprocess coprocess, SValue[] args)
         {
+            s_coprocess = coprocess;
             try
             {
-                _coprocess.Wait(true); // Start onece.
+                coprocess.Wait(true); // Start onece.
                 // Next, wait next value.
-                SetArguments(_coprocessInterpreter, _coprocessArgs);
+                SetArguments(_coprocessInterpreter, args);
                 _coprocessInterpreter.Polling(this, 1, false);
-                if (_isProperty && _coprocessArgs != null)
+                if (_isProperty && args != null)
                 {
                     throw new InvalidOperationException("Invalid yield return for setter proterty.");
                 }
@@ -504,25 +505,26 @@ namespace dorritia
         {
             _coprocessInterpreter.PopCoprocess();
             PopFunctionState();
-            _coprocess.SetReturnValue(returnValue, hasNext);
+            s_coprocess.SetReturnValue(returnValue, hasNext);
         }
 
         public void SetYieldEndReturn()
         {
             _coprocessInterpreter.PopCoprocess();
             PopFunctionState();
-            _coprocess.SetReturn();
+            s_coprocess.SetReturn();
         }
 
         public void PushFunctionState(
             Interpreter interpreter
             , bool isSetter
+            , SStack stack = null
             )
         {
             _coprocessInterpreter.PushFunction(this);
             if( isSetter == false)
             {
-                _coprocessInterpreter.PushBlock(_block);
+                _coprocessInterpreter.PushBlock(_block, stack);
                 _block.SetStack(interpreter);
             }
             else
@@ -565,7 +567,6 @@ namespace dorritia
             }
         }
         protected Interpreter _coprocessInterpreter;
-        protected SValue[]   _coprocessArgs;
         protected SValue  _coprocessThisValue;
 
         /// <summary>
