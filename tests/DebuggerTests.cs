@@ -80,8 +80,12 @@ public class DebuggerTests
 		}
 	}
 
-	/// <summary>Starts scopy2 with the debugger on main.txt, one breakpoint and the watches, and returns once its page is served.</summary>
-	static async Task<(Process Process, int Port)> StartDebugger(string script, int breakLine, params string[] watches)
+	/// <summary>
+	/// Runs main.txt in scopy2 with the debugger, one breakpoint and the watches: once its page is
+	/// served, connects, waits for the first pause and hands the page to paused, which must lead
+	/// the script to its end. Then ends the session, checks for exit code 0 and returns stdout.
+	/// </summary>
+	static async Task<string> Debug(string script, int breakLine, string[] watches, Action<Page> paused)
 	{
 		var dir = Directory.CreateTempSubdirectory("scopy2-debug-").FullName;
 		var main = Path.Combine(dir, "main.txt");
@@ -96,30 +100,41 @@ public class DebuggerTests
 		var info = new ProcessStartInfo("dotnet") { WorkingDirectory = dir, RedirectStandardOutput = true, RedirectStandardError = true };
 		foreach (var arg in new[] { Path.Combine(ScriptTests.ProgramDir, "scopy2.dll"), "--debugger", $"127.0.0.1:{port}", "main.txt" })
 			info.ArgumentList.Add(arg);
-		var process = Process.Start(info);
-		using var http = new HttpClient();
-		string index = null;
-		for (var i = 0; index == null && i < 100; i++)
+		using var process = Process.Start(info);
+		try
 		{
-			try { index = await http.GetStringAsync($"http://127.0.0.1:{port}/"); }
-			catch (HttpRequestException) { await Task.Delay(100); }
+			using var http = new HttpClient();
+			string index = null;
+			for (var i = 0; index == null && i < 100; i++)
+			{
+				try { index = await http.GetStringAsync($"http://127.0.0.1:{port}/"); }
+				catch (HttpRequestException) { await Task.Delay(100); }
+			}
+			Assert.Contains("<script src=\"/res/debugger.js\">", index);
+			Assert.Contains("id=\"source\"", index);
+
+			using var page = new Page(port);
+			page.Send("Start");
+			page.Send("ReadyTextEditor");
+			page.WaitFor("Pause");
+			paused(page);
+			page.Send("End");
+			Assert.True(process.WaitForExit(20000));
+			Assert.Equal(0, process.ExitCode);
+			return process.StandardOutput.ReadToEnd();
 		}
-		Assert.Contains("<script src=\"/res/debugger.js\">", index);
-		Assert.Contains("id=\"source\"", index);
-		return (process, port);
+		finally
+		{
+			if (!process.HasExited)
+				process.Kill(true);
+		}
 	}
 
 	[Fact]
 	public async Task BreakpointStepWatchAndRunToTheEnd()
 	{
-		var (process, port) = await StartDebugger("var x = 1;\nx = x + 1;\nprint(\"x is \" + x);\nvar y = x * 10;\nprint(\"done\");\n", 2, "x * 2");
-		using var _ = process;
-		try
+		var stdout = await Debug("var x = 1;\nx = x + 1;\nprint(\"x is \" + x);\nvar y = x * 10;\nprint(\"done\");\n", 2, new[] { "x * 2" }, page =>
 		{
-			using var page = new Page(port);
-			page.Send("Start");
-			page.Send("ReadyTextEditor");
-			page.WaitFor("Pause");
 			var stopped = page.Received;
 			Assert.Equal(2, stopped.Last(p => p.Name == "SetFileBreakHit").GetInt("line"));
 			Assert.Contains("x=1", Page.Rows(stopped.Last(p => p.Name == "VariableViewSetItems")));
@@ -136,29 +151,15 @@ public class DebuggerTests
 			page.Send("Command", ("id", "RunStop"), ("checked", true));
 			page.WaitFor("CloseDebugger");
 			Assert.Equal(new[] { "x is 2\n", "done\n" }, page.Received.Where(p => p.Name == "Output").Select(p => p.GetString("text")));
-			page.Send("End");
-			Assert.True(process.WaitForExit(20000));
-			Assert.Equal(0, process.ExitCode);
-			Assert.Equal("x is 2done", process.StandardOutput.ReadToEnd());
-		}
-		finally
-		{
-			if (!process.HasExited)
-				process.Kill(true);
-		}
+		});
+		Assert.Equal("x is 2done", stdout);
 	}
 
 	[Fact]
 	public async Task PauseWithRepeatedVariableNames()
 	{
-		var (process, port) = await StartDebugger("var h = %{};\nh[1] = \"num\";\nh[\"1\"] = \"str\";\nloop (i : 2) {\n\tloop (i : 2) {\n\t\tprint($\"{i}\\n\");\n\t}\n}\nprint(\"end\\n\");\n", 6, "h");
-		using var _ = process;
-		try
+		var stdout = await Debug("var h = %{};\nh[1] = \"num\";\nh[\"1\"] = \"str\";\nloop (i : 2) {\n\tloop (i : 2) {\n\t\tprint($\"{i}\\n\");\n\t}\n}\nprint(\"end\\n\");\n", 6, new[] { "h" }, page =>
 		{
-			using var page = new Page(port);
-			page.Send("Start");
-			page.Send("ReadyTextEditor");
-			page.WaitFor("Pause");
 			var rows = Page.Rows(page.Received.Last(p => p.Name == "VariableViewSetItems"));
 			Assert.Equal(2, rows.Count(r => r == "i=0"));
 			Assert.Contains("1=&quot;num&quot;", rows);
@@ -170,15 +171,7 @@ public class DebuggerTests
 			}
 			page.Send("Command", ("id", "RunStop"), ("checked", true));
 			page.WaitFor("CloseDebugger");
-			page.Send("End");
-			Assert.True(process.WaitForExit(20000));
-			Assert.Equal(0, process.ExitCode);
-			Assert.EndsWith("end\n", process.StandardOutput.ReadToEnd());
-		}
-		finally
-		{
-			if (!process.HasExited)
-				process.Kill(true);
-		}
+		});
+		Assert.EndsWith("end\n", stdout);
 	}
 }

@@ -281,9 +281,18 @@ namespace dorritia
         internal void PushLambdaStacks(Stack<SStack> stacks)
         {
             // The previous list is saved whole, and each block in the new list is pointed at its
-            // stack there, the innermost last.
+            // stack there.
             _saveRambdaStacks.Push(_stacks);
             _stacks = stacks;
+            BindBlocks(stacks);
+        }
+
+        /// <summary>
+        /// Points each block at its stack in the list, the innermost last, so that a block listed
+        /// twice (a recursive call) reads its innermost stack.
+        /// </summary>
+        private static void BindBlocks(Stack<SStack> stacks)
+        {
             foreach (var s in stacks.Reverse())
             {
                 s.Block.SetStack(s);
@@ -320,11 +329,8 @@ namespace dorritia
             {
                 var coprocess = _coprocesses.Peek();
                 this.PopLambdaStacks();
-                // The caller's blocks read their own stacks again, the innermost last.
-                foreach (var s in _stacks.Reverse())
-                {
-                    s.Block.SetStack(s);
-                }
+                // The caller's blocks read their own stacks again.
+                BindBlocks(_stacks);
                 foreach (var v in coprocess.FunctionStack)
                 {
                     _functionStack.Pop();
