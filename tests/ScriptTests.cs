@@ -164,7 +164,18 @@ public class ScriptTests
 			printf("%s %d %s\n", d.name, Animal.count, Animal.kind());
 			class Node { v = 0; next = null; constructor(a, n) { this.v = a; this.next = n; } function sum() { var s = 0; if (this.next != null) { s = this.next.sum(); } return s + this.v; } }
 			printf("%d\n", new Node(1, new Node(10, null)).sum());
-			""", "rex! speaks woof\nREX!\nmax 1 animal\n11\n");
+			class Shape {
+				w = 2;
+				v = 0;
+				constructor(v) { this.v = v; }
+				function area() { return w * 3; }
+				function twice() { return area() * 2; }
+				function local(w) { var v = 5; return w + v; }
+				static function half(w) { return w / 2; }
+			}
+			class Square : Shape { function area() { return this.w * this.w * 10; } }
+			printf("%d %d %d %d %d\n", new Shape(3).v, new Shape(0).twice(), new Square(0).twice(), new Shape(0).local(1), Shape.half(8));
+			""", "rex! speaks woof\nREX!\nmax 1 animal\n11\n3 12 80 6 4\n");
 	}
 
 	[Fact]
@@ -197,8 +208,13 @@ public class ScriptTests
 			function tree(n) { if (n > 0) { foreach (c in tree(n - 1)) { yield c; } } yield n; }
 			var two = numbers(2); var three = numbers(3);
 			printf("%d %d %d ", @[tree(2)][2], @[two].count, @[three].count);
+			function last() { yield 1; return 2; }
+			function upTo(n) { foreach (i in [0, 1, 2, 3]) { if (i == n) { return; } yield i; } }
+			printf("%d %d %d %d ", @[last()][1], @[last()].count, @[upTo(2)].count, @[upTo(3)].count);
+			class T { n = 0; constructor(count) { n = count; } function items() { var i = 0; while (i < this.n) { yield i; i++; } } }
+			foreach (x in new T(2).items()) { foreach (y in new T(3).items()) { printf("%d%d ", x, y); } }
 			print("end\n");
-			""", "0 10 20 4 30\n55 2 2 3 end\n");
+			""", "0 10 20 4 30\n55 2 2 3 2 2 2 3 00 01 02 10 11 12 end\n");
 	}
 
 	[Fact]

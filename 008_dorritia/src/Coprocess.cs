@@ -75,6 +75,7 @@ namespace dorritia
         }
 
         public Stack<SStack> Stacks => _stacks;
+        internal SFunction Function => _function;
         public Stack<SFunction> FunctionStack => _functionStack;
         public bool IsPropertySetter { get; set; }
 
@@ -153,8 +154,8 @@ namespace dorritia
         }
 
         /// <summary>
-        /// Generator-thread side. With hasNext true it hands the turn back and blocks until the
-        /// next MoveNext.
+        /// Generator-thread side. It hands the turn back, and with hasNext true blocks until the
+        /// next MoveNext. With hasNext false the value is the last one and the thread ends.
         /// </summary>
         public void SetReturnValue(SValue returnValue, bool hasNext)
         {
@@ -166,6 +167,11 @@ namespace dorritia
                 _bodyStack.IsRunning = true;
                 this.ReleaseMutex();
                 this.Wait();
+            }
+            else
+            {
+                this.ReleaseMutex();
+                this.Dispose();
             }
         }
 

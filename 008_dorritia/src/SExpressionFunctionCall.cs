@@ -339,8 +339,10 @@ namespace dorritia
                     arguments = ret;
                 }
 
-                // It call a script functionl
-                SValue result = function.CallFunction(interpreter, arguments, _thisValue, funcValue.RambdaStacks);
+                // It call a script functionl. A method reached through a member reference (called
+                // by its name alone) runs on the object that the reference reads from.
+                SValue thisValue = (_funcExpr as SExpressionPropertyReference)?.ThisExpression?.GetResult(interpreter) ?? _thisValue;
+                SValue result = function.CallFunction(interpreter, arguments, thisValue, funcValue.RambdaStacks);
                 _valueType = result.Type;
                 return result;
             }

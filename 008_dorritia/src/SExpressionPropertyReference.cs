@@ -24,6 +24,8 @@ namespace dorritia
             _systemObjectType = null;
         }
 
+        public SExpressionBase ThisExpression => _thisExpr;
+
         /// <summary>
         /// Static pass that reports errors through Notifies and sets _valueType. A hash member that
         /// is not a declared system property takes the hash's forced element type.

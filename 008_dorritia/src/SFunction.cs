@@ -117,6 +117,11 @@ namespace dorritia
         /// </summary>
         [ThreadStatic]
         private static Coprocess s_coprocess;
+        /// <summary>
+        /// The this of the call that started the thread's coprocess.
+        /// </summary>
+        [ThreadStatic]
+        private static SValue s_coprocessThisValue;
         public SFunction(Script script, string name, List<SVariable> args)
         {
             _script = script;
@@ -457,10 +462,10 @@ namespace dorritia
                     interpreter.PopLambdaStacks();
                 }
                 // Coprosess.
-                _coprocessThisValue = thisValue;
+                var coprocessThisValue = _thisValue;
                 // Returns the Coprocess value at once. The body runs later in RunWithCoprocess.
                 Coprocess coprocess = null;
-                coprocess = new Coprocess(new ThreadStart(() => RunWithCoprocess(coprocess, args)), this, interpreter, rambdaStacks);
+                coprocess = new Coprocess(new ThreadStart(() => RunWithCoprocess(coprocess, args, coprocessThisValue)), this, interpreter, rambdaStacks);
 
                 coprocess.IsPropertySetter = _isProperty && args != null;
                 coprocess.Start();
@@ -470,11 +475,13 @@ namespace dorritia
         }
         /// <summary>
         /// Blocks until the first resume before binding the arguments. A yield inside a setter is
-        /// rejected. An SReturnException ends the body without further action.
+        /// rejected. A return ends the sequence once it has unwound the body, after its value if
+        /// it has one.
         /// </summary>
-        protected void RunWithCoprocess(Coprocess coprocess, SValue[] args)
+        protected void RunWithCoprocess(Coprocess coprocess, SValue[] args, SValue thisValue)
         {
             s_coprocess = coprocess;
+            s_coprocessThisValue = thisValue;
             try
             {
                 coprocess.Wait(true); // Start onece.
@@ -489,8 +496,10 @@ namespace dorritia
                 _coprocessInterpreter.Polling(this, -1, false);
                 SetYieldEndReturn();
             }
-            catch (SReturnException )
+            catch (SReturnException e)
             {
+                // A null value (a return without one) ends the sequence with no further item.
+                SetYieldReturnValue(e.ReturnValue, false);
             }
             catch (DebuggerException)
             {
@@ -559,15 +568,17 @@ namespace dorritia
         }
         protected SValue _thisValue;
 
+        /// <summary>
+        /// A coprocess's body reads the this of its own call.
+        /// </summary>
         public SValue ThisValue
         {
             get
             {
-                return _thisValue;
+                return s_coprocess?.Function == this ? s_coprocessThisValue : _thisValue;
             }
         }
         protected Interpreter _coprocessInterpreter;
-        protected SValue  _coprocessThisValue;
 
         /// <summary>
         /// List equality and hashing are by reference. Two functions are equal only when they have

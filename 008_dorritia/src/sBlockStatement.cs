@@ -194,9 +194,19 @@ namespace dorritia
 
 		protected SExpressionBase SearchVarImple(string name, bool isGlobalAccess, LexLocation location)
 		{
-			// In a function block, members of the owning hash shadow local variables. An instance
-			// member is reached through 'this', and a static function gets null for it. A static
-			// member is reached through the variable named after the current hash.
+			// 変数検索
+			if (_vars.ContainsKey(name))
+			{
+				// Local variables win over system properties, and system properties win over
+				// system functions.
+				SExpressionReferenceVariable t = new SExpressionReferenceVariable(_vars[name], isGlobalAccess);
+				if (location != null)
+					t.Location = location;
+				return t;
+			}
+			// In a function block, members of the owning hash come after its parameters and locals.
+			// An instance member is reached through 'this', and a static function gets null for it.
+			// A static member is reached through the variable named after the current hash.
 			if (_blockType == BlockType.Function)
 			{
 				SFunction function = ParentFunction;
@@ -230,16 +240,6 @@ namespace dorritia
 				}
 			}
 
-			// 変数検索
-			if (_vars.ContainsKey(name))
-			{
-				// Local variables win over system properties, and system properties win over
-				// system functions.
-				SExpressionReferenceVariable t = new SExpressionReferenceVariable(_vars[name], isGlobalAccess);
-				if (location != null)
-					t.Location = location;
-				return t;
-			}
 			// システム関数/プロアティ検索
 			SysProperty prop = SystemObjectManager.GetSystemProperty(name);
 			if (prop != null)

@@ -119,10 +119,11 @@ namespace dorritia
 					{
 						SValue res = _expr.GetResult(interpreter);
 						// With _hasNext set, execution continues after the yield. Without it, the
-						// yield also leaves the function.
-						_function.SetYieldReturnValue(res, _hasNext);
+						// return leaves the function, which yields the value last once the body
+						// has unwound.
 						if (!_hasNext)
-							throw new SReturnException(interpreter.Script);
+							throw new SReturnException(res);
+						_function.SetYieldReturnValue(res, _hasNext);
 					}
 					catch (SReturnException)
 					{
@@ -144,10 +145,9 @@ namespace dorritia
 				else
 				{
 					interpreter.Polling(this, -1, false);
-					// A yield with no value marks the sequence as finished and leaves the
-					// function.
-					_function.SetYieldEndReturn();
-					throw new SReturnException(interpreter.Script);
+					// A return with no value leaves the function, which ends the sequence once
+					// the body has unwound.
+					throw new SReturnException((SValue)null);
 				}
 			}
 		}
