@@ -162,6 +162,8 @@ public class ScriptTests
 			print(d.upper + "\n");
 			d.upper = "max";
 			printf("%s %d %s\n", d.name, Animal.count, Animal.kind());
+			class Pup : Dog { }
+			printf("%s %d\n", new Pup("p").name, Animal.count);
 			class Node { v = 0; next = null; constructor(a, n) { this.v = a; this.next = n; } function sum() { var s = 0; if (this.next != null) { s = this.next.sum(); } return s + this.v; } }
 			printf("%d\n", new Node(1, new Node(10, null)).sum());
 			class Shape {
@@ -175,7 +177,7 @@ public class ScriptTests
 			}
 			class Square : Shape { function area() { return this.w * this.w * 10; } }
 			printf("%d %d %d %d %d\n", new Shape(3).v, new Shape(0).twice(), new Square(0).twice(), new Shape(0).local(1), Shape.half(8));
-			""", "rex! speaks woof\nREX!\nmax 1 animal\n11\n3 12 80 6 4\n");
+			""", "rex! speaks woof\nREX!\nmax 1 animal\np! 2\n11\n3 12 80 6 4\n");
 	}
 
 	[Fact]

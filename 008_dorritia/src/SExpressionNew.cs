@@ -170,9 +170,9 @@ namespace dorritia
                         newHash[kvp.Key] = value;
                     }
                 }
-                // After each level, the constructor newHash holds at that point runs with the new
-                // object as this, so base constructors run before derived ones.
-                if (newHash.ContainsKey(cons))
+                // After each level, that level's own constructor, if it has one, runs with the new
+                // object as this, so base constructors run before derived ones, each once.
+                if (h.ContainsKey(cons))
                 {
                     newHash[cons].Function.CallFunction(interpreter, args_, result);
                 }
