@@ -107,6 +107,9 @@ public class CalcTests
 		Assert.Null(calc.ResultDateTime);
 		var fromNow = calc.Calculate("@3", true);
 		Assert.Equal(DateTime.Now.Date.AddDays(3), ((DateTime)fromNow).Date);
+		var value = new SCValue(new DateTime(2024, 1, 5));
+		value.Value = 5L;
+		Assert.Equal((CalcMain.Types.Decimal, 5m), (value.Type, value.Decimal));
 	}
 
 	[Fact]

@@ -254,7 +254,7 @@ namespace CsCalcLib {
         /// </summary>
         public void RemoveAllVariablesByAssigned() {
             var removeVariables = _variables.Where(v => !v.Value.IsSetByProgram)
-                                            .Select(v => v.Key);
+                                            .Select(v => v.Key).ToArray();
             foreach(var name in removeVariables) {
                 _variables.Remove(name);
             }
@@ -611,7 +611,7 @@ namespace CsCalcLib {
                             // An action whose return value cannot be converted makes reading the
                             // variable throw. Inside Calculate this surfaces through Parse as a
                             // "parse exception" error message.
-                            throw new InvalidOperationException($"The '{Id}' variable's action return value type '{value.GetType().FullName}' is illegal.");
+                            throw new InvalidOperationException($"The '{Id}' variable's action return value type '{value?.GetType().FullName ?? "null"}' is illegal.");
                         }
                     } else {
                         return Value;

@@ -46,11 +46,13 @@ public class SCValue
             }
             else if(value is long)
             {
-                // Long and double leave _type unchanged, so they rely on the default Decimal type.
+                // Long and double are kept as decimals.
+                _type = Types.Decimal;
                 _value = (decimal)(long)value;
             }
             else if (value is double)
             {
+                _type = Types.Decimal;
                 _value = Rounding((decimal)(double)value);
             }
             else if (value is DateTime)

@@ -129,8 +129,8 @@ public static class SystemFunctions
         /// </summary>
         internal static SCValue? ConvertReturnValue(object value)
         {
-            Type type = value.GetType();
-            if (s_types.ContainsKey(type))
+            Type type = value?.GetType();
+            if (type != null && s_types.ContainsKey(type))
                 return ConvertReturnValue(s_types[type], value);
             return null;
         }
