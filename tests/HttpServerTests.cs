@@ -35,7 +35,8 @@ public class HttpServerTests
 		public void OnWebsocketClosed(string reason) { }
 		public void OnWebsocketError(Exception exception) { }
 		public void OnWebsocketReceivedBinary(byte[] bytes) { }
-		public void OnWebsocketReceivedText(string text) { }
+		public List<string> Texts = new();
+		public void OnWebsocketReceivedText(string text) { lock (Texts) Texts.Add(text); }
 		public void Ontimer() { }
 	}
 
@@ -52,6 +53,30 @@ public class HttpServerTests
 		{
 			using var http = new HttpClient();
 			Assert.Equal("you asked /a/b.txt", await http.GetStringAsync($"http://127.0.0.1:{port}/a/b.txt?x=1"));
+
+			// A failed WebSocket handshake (no key) leaves the server answering.
+			using (var raw = new TcpClient("127.0.0.1", port))
+			{
+				var handshake = "GET / HTTP/1.1\r\nHost: 127.0.0.1\r\nConnection: Upgrade\r\nUpgrade: websocket\r\nSec-WebSocket-Version: 13\r\n\r\n";
+				raw.GetStream().Write(System.Text.Encoding.ASCII.GetBytes(handshake));
+				raw.Close();
+			}
+			Assert.Equal("you asked /c", await http.GetStringAsync($"http://127.0.0.1:{port}/c"));
+
+			// A second client replaces the first, which is closed; a text longer than the buffer arrives whole.
+			using var first = new ClientWebSocket();
+			await first.ConnectAsync(new Uri($"ws://127.0.0.1:{port}/"), CancellationToken.None);
+			var firstClosed = first.ReceiveAsync(new byte[16], new CancellationTokenSource(10000).Token);
+			using var second = new ClientWebSocket();
+			await second.ConnectAsync(new Uri($"ws://127.0.0.1:{port}/"), CancellationToken.None);
+			Assert.Equal(WebSocketMessageType.Close, (await firstClosed).MessageType);
+			await first.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
+			var text = string.Concat(Enumerable.Repeat("あいう", 5000));
+			await second.SendAsync(System.Text.Encoding.UTF8.GetBytes(text), WebSocketMessageType.Text, true, CancellationToken.None);
+			await second.SendAsync(System.Text.Encoding.UTF8.GetBytes("end"), WebSocketMessageType.Text, true, CancellationToken.None);
+			var listener = (FileListener)server.SimpleListener;
+			Assert.True(SpinWait.SpinUntil(() => { lock (listener.Texts) return listener.Texts.Count >= 2; }, 10000));
+			Assert.Equal(new[] { text, "end" }, listener.Texts);
 		}
 		finally { server.Close(); }
 	}

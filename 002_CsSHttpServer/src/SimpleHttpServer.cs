@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -255,9 +256,22 @@ public class SimpleHttpServer
                var response = context.Response;
                SimpleListener?.OnHttpRequested( url, request, response );
             }else{
-               // Blocks this thread until the handshake completes. A newer connection replaces the
-               // tracked socket, and the older socket's receiver keeps reading from the newer one.
-               var httpContext = context.AcceptWebSocketAsync( null ).Result;
+               // Blocks this thread until the handshake completes; a failed handshake answers 400 (bad
+               // request) to this request alone. A newer connection replaces the tracked socket: the
+               // older one is closed and its receiver has ended before the newer one is tracked.
+               WebSocketContext httpContext;
+               try {
+                  httpContext = context.AcceptWebSocketAsync( null ).Result;
+               }
+               catch( AggregateException ) {
+                  context.Response.StatusCode = 400;
+                  context.Response.Close();
+                  continue;
+               }
+               if( IsWebSocketConnected ) {
+                  CloseWebsocket( WebSocketCloseStatus.NormalClosure, "[keep]" );
+                  _syncObject.WaitLockIfEquals( 2 );
+               }
                _webSocket = httpContext.WebSocket;
                SimpleListener?.OnWebsocketStarted();
                var thread = new Thread( WebsocketReceiverThread );
@@ -287,19 +301,25 @@ public class SimpleHttpServer
    {
       _syncObject.IncrementLock();
       _closedReason = "Closed by system";
+      var message = new List<byte>();
       while( _webSocket!.State == WebSocketState.Open ) {
          try{
             var receivBuffer = new ArraySegment<byte>( new byte[PacketSize] );
             var receivResult = _webSocket.ReceiveAsync( receivBuffer, CancellationToken.None ).Result;
+            // Only the first Count bytes of the buffer hold the received data. A message longer
+            // than the buffer is gathered over its reads until its end.
+            message.AddRange( receivBuffer.Take( receivResult.Count ) );
+            if( !receivResult.EndOfMessage ) {
+               continue;
+            }
+            var bytes = message.ToArray();
+            message.Clear();
             switch( receivResult.MessageType ) {
                case WebSocketMessageType.Binary: {
-                  // Only the first Count bytes of the buffer hold the received data.
-                  var bytes = receivBuffer.Take( receivResult.Count ).ToArray();
                   SimpleListener?.OnWebsocketReceivedBinary( bytes );
                   break;
                }
                case WebSocketMessageType.Text: {
-                  var bytes = receivBuffer.Take( receivResult.Count ).ToArray();
                   var text = Encoding.UTF8.GetString( bytes );
                   SimpleListener?.OnWebsocketReceivedText( text );
                   break; }
