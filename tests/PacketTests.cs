@@ -21,7 +21,7 @@ public class PacketTests
 		packet.SetObject("string", "日本語 text");
 		packet.SetObject("bytes", new byte[] { 1, 2, 3 });
 		packet.SetObject("array", array);
-		packet.SetObject("null", new PValue());
+		packet.SetObject("null", null);
 		return packet;
 	}
 
@@ -36,8 +36,11 @@ public class PacketTests
 		writer.WritePacket(new APacket("Second", 8));
 		var data = writer.Close();
 
+		// A receive buffer longer than the message, with the message's size.
+		var received = new byte[data.Length + 100];
+		data.CopyTo(received, 0);
 		var reader = new SCPOHSerializeManager();
-		reader.DeserializeOpen(data);
+		reader.DeserializeOpen(received, data.Length);
 		var p = reader.ReadPacket();
 		Assert.Equal("Values", p.Name);
 		Assert.Equal(7, p.PacketId);
@@ -93,5 +96,6 @@ public class APacketValueTests
 		Assert.True(read.GetBoolean("checked"));
 		Assert.Null(read.GetBoolean("title"));
 		Assert.Null(read.GetString("title"));
+		Assert.Throws<ArgumentException>(() => packet.SetObject("unsigned", 1u));
 	}
 }

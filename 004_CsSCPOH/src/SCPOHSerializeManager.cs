@@ -60,6 +60,8 @@ namespace CsSCPOH
 				return;
 			if (size<0)
 				size = data.Length;
+			else if (size < data.Length)
+				data = data[..size];	//受信サイズ分だけがデータ
 			_isWritting = false;
 			//magic
 
@@ -262,7 +264,7 @@ namespace CsSCPOH
 					for (var i = 0; i < s; i++) {
 						string key;
 						var v = ReadPValue(out key);
-						a.Add(key, v);
+						a.Add(key ?? "", v);	//空のキーは名前なしで書かれる
 					}
 					return new PValue(a);
 				}

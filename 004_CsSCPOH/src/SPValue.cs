@@ -146,6 +146,8 @@ namespace CsSCPOH
 				default:
 					throw new System.ArgumentException("This type '" + type.FullName + "' is not supported.");
 				}
+			} else {
+				throw new System.ArgumentException("This type '" + type.FullName + "' is not supported.");
 			}
 		}
 
