@@ -115,11 +115,12 @@ public class CalcTests
 	[Fact]
 	public void ConsoleInputRules()
 	{
-		var items = new SStringItems(new[] { "apple", "*banana", "blueberry" });
+		var items = new SStringItems(new[] { "apple", "*bananaΨyellow", "blueberry" });
 		Assert.Equal(1, items.GetSelectionIndex(""));
 		Assert.Equal(2, items.GetSelectionIndex("BL"));
 		Assert.True(items.IsValid("APPLE"));
 		Assert.False(items.IsValid("app"));
+		Assert.True(items.IsValid("banana", "yellow"));
 		Assert.Equal("(apple/banana/blueberry)", items.ToString());
 
 		var number = new SInputData(SInputData.InputType.Number, "n?");

@@ -25,16 +25,15 @@ public class SStringItems
             {
             var items = v.Split(SConsoleInput.SeparatorChar);
             ++index;
-            // Only the '*' is removed; with a data part the returned text still contains the
-            // separator and data. If several items start with '*', the last one becomes the
-            // default.
+            // The '*' is removed, and the data part as for any item. If several items start
+            // with '*', the last one becomes the default.
             if (items [0].StartsWith ('*'))
                 {
                 // Entries without a separator get null data, and these never match a non-null data
                 // filter in IsValid.
                 _dataList [index] = items.Length >= 2 ? items [1] : null;
                 _defaultItemIndex = index;
-                return v.Substring (1);
+                return items [0].Substring (1);
                 }
             else
                 {
