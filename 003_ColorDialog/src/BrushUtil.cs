@@ -14,9 +14,8 @@ namespace ColorDialog {
     /// </summary>
     public static class BrushUtil {
         /// <summary>
-        /// Brush types other than the three handled write nothing and still return true, so
-        /// LoadBrush would then read the next field as a tag. Returns false only when an image
-        /// brush cannot be written to the given file path.
+        /// Brush types other than the three handled write nothing and return false. Returns false
+        /// also when an image brush cannot be written to the given file path.
         /// </summary>
         public static bool SaveBrush(Brush brush, ByteBuffer buf, string saveImageBurushToFilePath) {
             if (brush == null) {
@@ -68,6 +67,9 @@ namespace ColorDialog {
                         return false;                        
                     }
                 }
+            }
+            else {
+                return false;
             }
             return true;
         }
@@ -140,9 +142,8 @@ namespace ColorDialog {
         private static bool SaveImage(BitmapImage image, string path)
         {
             try {
-                // OpenOrCreate does not truncate. Writing a smaller image over a larger existing
-                // file leaves the old trailing bytes in place.
-                using (var stream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write)) {
+                // Create truncates an existing file, so no old trailing bytes stay behind.
+                using (var stream = new FileStream(path, FileMode.Create, FileAccess.Write)) {
                     BmpBitmapEncoder enc = new BmpBitmapEncoder();
                     enc.Frames.Add(BitmapFrame.Create(image));
                     enc.Save(stream);

@@ -344,15 +344,15 @@ namespace ColorDialog {
 		public void
 			SortItems(
 			){
-			var res = from x in _items
+			var res = (from x in _items
 				orderby x.Offset
-				select x;
+				select x).ToList();
 
-			// The sort replaces the collection object, so the handler is attached again; a
-			// reference to the old list taken from Stops no longer sees later changes.
-			_items = new ObservableCollection<GradientStop>( res );
-			_items.CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(
-				OnCollectionChanged);
+			// The stops are moved within the collection, so a reference taken from Stops sees
+			// the sorted order and later changes.
+			for( int i = 0 ; i < res.Count ; i++ ){
+				_items.Move( _items.IndexOf( res[i] ), i );
+			}
 			InvalidateVisual();
 		}
 		#endregion

@@ -125,8 +125,8 @@ namespace SCalcTextBox
         }
 
         /// <summary>
-        /// Does nothing if the caret is already hidden, so the timer is only stopped when a visible
-        /// caret is hidden.
+        /// Hides a visible caret; the timer is stopped either way, so no blink tick shows a caret
+        /// that a blink had already hidden.
         /// </summary>
         public void Hide(bool noAnimation = false)
         {
@@ -137,6 +137,10 @@ namespace SCalcTextBox
                 _adorner.Hide(noAnimation);
                 _timer.Stop();
                 _adorner.AnimDuration = 300;
+            }
+            else
+            {
+                _timer.Stop();
             }
         }
 

@@ -38,12 +38,12 @@ namespace SCalcTextBox
         }
 
         /// <summary>
-        /// Equal only when pos and endPos match in the same order, so 2..5 and 5..2 differ.
+        /// Equal only when pos and endPos match in the same order, so 2..5 and 5..2 differ; null
+        /// and other types are not equal.
         /// </summary>
         public override bool Equals(object? obj)
         {
-            Selection sel = (Selection)obj!;
-            return this.pos == sel.pos && this.endPos == sel.endPos;
+            return obj is Selection sel && this.pos == sel.pos && this.endPos == sel.endPos;
         }
 
         public override int GetHashCode()
