@@ -116,6 +116,14 @@ public class ParseTests
 	}
 
 	[Fact]
+	public void ARedefinedClassNameIsOneError()
+	{
+		var dir = Directory.CreateTempSubdirectory().FullName;
+		var script = Parse(dir, Write(dir, "main.txt", "var A = 1;\nvar B = 2;\nclass A {\n  x = 1;\n}\nclass B : A {\n  y = 1;\n}\n"), out var errors);
+		Assert.Equal(new[] { "Id 'A' has been defined.", "Id 'B' has been defined." }, script.Notifies.ErrorList.Select(n => n.OriginalMessage));
+	}
+
+	[Fact]
 	public void ErrorsInAnImportedFileNameThatFile()
 	{
 		var dir = Directory.CreateTempSubdirectory().FullName;

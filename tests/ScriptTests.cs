@@ -70,7 +70,10 @@ public class ScriptTests
 			var node = %{ next: %{ next: null } }; var steps = 0;
 			while (node != null) { node = node.next; steps++; }
 			printf("%s %s %s %s %d\n", [1] == null, %{ a: 1 } != null, [1, 2] == [1, 2], [1] != [2], steps);
-			""", "1 5 x\ty 8 c.txt\n9 9 3 2 7 5 -7\n16 64 true true false\n1 1 12x -2.5\nbig default true\nfalse true true true 2\n");
+			var m = %{ x: 6, n: 0 }; function hit(o) { o.n = o.n + 1; return true; }
+			var skipped = [false && hit(m), true || hit(m), true ? 1 : hit(m), 1 ?? hit(m), v != null && v.count > 0];
+			printf("%d %d %d\n", m.n, ~m.x, m.x);
+			""", "1 5 x\ty 8 c.txt\n9 9 3 2 7 5 -7\n16 64 true true false\n1 1 12x -2.5\nbig default true\nfalse true true true 2\n0 -7 6\n");
 	}
 
 	[Fact]
@@ -88,7 +91,9 @@ public class ScriptTests
 			function fib(n) { if (n < 2) { return n; } return fib(n - 1) + fib(n - 2); }
 			function down(n) { print("<"); if (n > 0) { down(n - 1); } printf("%d>", n); }
 			printf("%d ", fib(10)); down(2); print("\n");
-			""", "11 3 10 120 8 5\n55 <<<0>1>2>\n");
+			function call(fn) { return fn(1, 2, 3); }
+			printf("%d\n", call(sum));
+			""", "11 3 10 120 8 5\n55 <<<0>1>2>\n6\n");
 	}
 
 	[Fact]
@@ -192,7 +197,9 @@ public class ScriptTests
 			var [*, second, [*]] = [1, 2, 3, 4];
 			var [two[2], last] = [7, 8, 9];
 			printf("%d %d %d %d %d %d\n", p, q, rest.count, second, two.count, last);
-			""", "hello world, 3 {x}\nabc123|abc|123|3|abc123|123\ntrue false\n10 20 2 2 2 9\n");
+			var [head, middle[*], tail] = [1, 2, 3, 4, 5];
+			printf("%d %d %d\n", head, middle.count, tail);
+			""", "hello world, 3 {x}\nabc123|abc|123|3|abc123|123\ntrue false\n10 20 2 2 2 9\n1 3 5\n");
 	}
 
 	[Fact]
@@ -334,6 +341,8 @@ public class ScriptTests
 		(code, stdout, stderr) = Run(dir, "print(\"before\\n\");\nvar a = [1];\nvar b = a[5];\n");
 		Assert.Equal((1, "before\n"), (code, stdout));
 		Assert.Contains("main.txt'(3:", stderr);
+		(code, _, stderr) = Run(dir, "var a = [1];\nvar h = a[0] == 1 ? null : 1;\nvar z = -h;\n");
+		Assert.Equal((1, "'" + Path.Combine(dir, "main.txt") + "'(3:9) : Invalid operator '-' at an expression type 'Null'.\n"), (code, stderr));
 		(code, _, stderr) = Run(dir, "#syntax v17\nvar a = 1;\n");
 		Assert.Equal(1, code);
 		Assert.Contains("main.txt'(1:1) : Error : The syntax version number '17' is illegal.", stderr);

@@ -523,6 +523,7 @@ namespace dorritia
             }
             catch (Exception e)
             {
+                _stacks = stacks;
                 throw new ScriptUncaughtException(e, _script.ResultExpression.File, _script.ResultExpression.Line);
             }
         }

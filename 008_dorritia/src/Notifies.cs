@@ -132,10 +132,9 @@ namespace dorritia
                     string message;
                     if (this.startLine > 0 && this.startColumn > 0 && this.path != null)
                     {
-                        // Replaces the stored path with its full form, so Path, Message and later
-                        // equality checks see the full path after this getter has run.
-                        this.path = System.IO.Path.GetFullPath(this.path);
-                        message = OldC.sprintf("'%s'(%d:%d-%d) : %s : %s", this.path, this.startLine, this.startColumn, this.endColumn, this.type.ToString(), this.message);
+                        // Shows the path in its full form; the stored path, which equality and the
+                        // hash read, stays as it is.
+                        message = OldC.sprintf("'%s'(%d:%d-%d) : %s : %s", System.IO.Path.GetFullPath(this.path), this.startLine, this.startColumn, this.endColumn, this.type.ToString(), this.message);
                     }
                     else if (this.startLine > 0 && this.startColumn > 0 && this.path == null)
                     {
@@ -143,8 +142,7 @@ namespace dorritia
                     }
                     else if (this.startLine > 0 && this.path != null)
                     {
-                        this.path = System.IO.Path.GetFullPath(this.path);
-                        message = OldC.sprintf("'%s'(%d) : %s : %s", this.path, this.startLine, this.type.ToString(), this.message);
+                        message = OldC.sprintf("'%s'(%d) : %s : %s", System.IO.Path.GetFullPath(this.path), this.startLine, this.type.ToString(), this.message);
                     }
                     else if (this.startLine > 0 && this.path == null)
                     {

@@ -1064,13 +1064,14 @@ namespace dorritia
 						script.PushSyntax(hash);
 						SExpressionBase defined = script.CurrentBlock.SearchVar(ValueStack[ValueStack.Depth-2].str, true, LocationStack[LocationStack.Depth-2]);
 						// PushHash runs before the duplicate check, so the PopHash in the closing
-						// action still has a hash to remove when this returns early.
+						// action has a hash to remove.
 						script.PushHash(hash);
 						hash.ExprHash = script.CurrentHash;
 						if(defined != null){
+							// The error is reported and the define is still pushed, so phase 1 pops
+							// the same pair.
 							script.Notifies.OutError(LocationStack[LocationStack.Depth-3], "Id '%s' has been defined.", ValueStack[ValueStack.Depth-2].str);
 							yyerrok();
-							return;
 						}
 						SVariable variable = new SVariable(script, ValueStack[ValueStack.Depth-2].str);
 						variable.Location = LocationStack[LocationStack.Depth-2];
@@ -1114,7 +1115,6 @@ namespace dorritia
 						if(defined != null){
 							script.Notifies.OutError(LocationStack[LocationStack.Depth-5], "Id '%s' has been defined.", ValueStack[ValueStack.Depth-4].str);
 							yyerrok();
-							return;
 						}
 						SVariable variable = new SVariable(script, ValueStack[ValueStack.Depth-4].str);
 						variable.Location = LocationStack[LocationStack.Depth-4];

@@ -74,7 +74,7 @@ namespace dorritia
 		/// <returns> A 32-bit signed integer hash code.</returns>
 		public override int GetHashCode()
 		{
-			return (int)_type * 12345 ^ _elements.GetHashCode() ^ _forcedValueType.GetHashCode();
+			return (int)_type * 12345 ^ _elements.Count ^ _forcedValueType.GetHashCode();
 		}
 
 		/// <summary>Determines whether the specified Object is equal to the current Object.</summary>

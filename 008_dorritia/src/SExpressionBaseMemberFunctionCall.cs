@@ -181,7 +181,7 @@ namespace dorritia
         public override int GetHashCode()
         {
             return (int)_type * 12345
-                    ^ _args.GetHashCode() ^ _thisExpr.GetHashCode() ^ _id.GetHashCode();
+                    ^ _args.Count ^ _thisExpr.GetHashCode() ^ _id.GetHashCode();
 
         }
 

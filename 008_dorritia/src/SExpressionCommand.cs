@@ -109,7 +109,8 @@ namespace dorritia
         ///==========================================================================
         public override int GetHashCode()
         {
-            return (int)_type * 12345 ^ _commandLine.GetHashCode();
+            // One of the literal line and the expression is set.
+            return (int)_type * 12345 ^ (_commandLine != null ? _commandLine.GetHashCode() : _commandLineExpr.GetHashCode());
         }
 
         ///==========================================================================
@@ -128,7 +129,7 @@ namespace dorritia
             if (t == null)
                 return false;
 
-            return _commandLine.Equals(t._commandLine);
+            return Equals(_commandLine, t._commandLine) && Equals(_commandLineExpr, t._commandLineExpr);
         }
     }
 }

@@ -155,14 +155,13 @@ namespace dorritia
                     }
                 }
 
-                // Arguments beyond the declared count are checked against the element type of the
-                // variable-length parameter. For example, with f(int a, object[] rest) and four
-                // arguments, indexes 2 and 3 are checked here. Index 1 is skipped in the loop
-                // above.
-                if(argc < _args.Count && _isAnyArgs >= 0)
+                // Arguments from the variable-length position on are checked against its element
+                // type. For example, with f(int a, object[] rest) and four arguments, indexes 1 to
+                // 3 are checked here. Index 1 is skipped in the loop above.
+                if(_isAnyArgs >= 0 && _isAnyArgs < _args.Count)
                 {
                     SysType anyType = arguments[_isAnyArgs];
-                    for(int i = argc; i < _args.Count; ++i)
+                    for(int i = _isAnyArgs; i < _args.Count; ++i)
                     {
                         if (!_args[i].ValueType.CanConvertTo(anyType.Type.ForcedValueType))
                         {
@@ -228,10 +227,10 @@ namespace dorritia
                         }
                     }
                 }
-                if (argc < _args.Count && _isAnyArgs >= 0)
+                if (_isAnyArgs >= 0 && _isAnyArgs < _args.Count)
                 {
                     SVariable anyValue = arguments[_isAnyArgs];
-                    for (int i = argc; i < _args.Count; ++i)
+                    for (int i = _isAnyArgs; i < _args.Count; ++i)
                     {
                         if (!_args[i].ValueType.CanConvertTo(anyValue.Type.ForcedValueType))
                         {
@@ -317,7 +316,9 @@ namespace dorritia
                 SValue[] arguments;
                 // Fixed arguments are copied, and the rest go into one list at the variable-length
                 // index. For example, _isAnyArgs = 1 with values v0..v3 gives [v0, list(v1, v2,
-                // v3)].
+                // v3)]. The index is the called function's own, also for a callee known only at
+                // run time.
+                _isAnyArgs = function.Arguments.FindIndex(v => v.IsAny);
                 if(_isAnyArgs >= 0)
                 {
                     arguments = new SValue[_isAnyArgs + 1];
@@ -353,11 +354,11 @@ namespace dorritia
 
                 // Check a any argument is fit the type.
                 SValue[] arguments;
-                // For system functions, a trailing Array argument is passed through as the
-                // variable-length argument itself instead of being wrapped again. With no
-                // arguments at all, an empty list is still built.
+                // For system functions, an Array argument alone at the variable-length position
+                // is passed through as the variable-length argument itself instead of being
+                // wrapped again. With no arguments at all, an empty list is still built.
                 if(_isAnyArgs >= 0 && 
-                    (ret.Length == 0 || !ret[ret.Length - 1].Type.IsTypes(STypes.Array, true)))
+                    (ret.Length != _isAnyArgs + 1 || !ret[ret.Length - 1].Type.IsTypes(STypes.Array, true)))
                 {
                     arguments = new SValue[_isAnyArgs + 1];
                     for(int i = 0; i < _isAnyArgs; ++i)
@@ -398,7 +399,7 @@ namespace dorritia
 
         public override int GetHashCode()
         {
-            return (int)_type * 12345 ^ _args.GetHashCode() ^ _funcExpr.GetHashCode();
+            return (int)_type * 12345 ^ _args.Count ^ _funcExpr.GetHashCode();
         }
 
         public override bool Equals(object obj)

@@ -95,8 +95,8 @@ namespace dorritia
         {
             interpreter.LastSyntax = this;
 
-            // Keys are split by IsStatic. A duplicate key keeps the value of the last element
-            // enumerated.
+            // An object hash's keys are split by IsStatic. A duplicate key keeps the value of the
+            // last element enumerated.
             Dictionary<SValue, SValue> staticElements = new Dictionary<SValue, SValue>();
             Dictionary<SValue, SValue> dynamicElements = new Dictionary<SValue, SValue>();
 
@@ -105,7 +105,7 @@ namespace dorritia
                 SValue key = pair.Key.GetResult(interpreter);
                 SValue value = pair.Value.GetResult(interpreter);
 
-                if (key.IsStatic)
+                if (key.IsStatic && _isObjectHash)
                 {
                     staticElements[key] = value;
                 }
@@ -144,7 +144,7 @@ namespace dorritia
 
         public override int GetHashCode()
         {
-            return (int)_type * 12345 ^ _elements.GetHashCode() ^ _forcedValueType.GetHashCode();
+            return (int)_type * 12345 ^ _elements.Count ^ _forcedValueType.GetHashCode();
         }
 
         /// <summary>

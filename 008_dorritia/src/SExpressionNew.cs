@@ -189,7 +189,7 @@ namespace dorritia
         public override int GetHashCode()
         {
             return (int)_type * 12345
-                    ^ _args.GetHashCode() ^ _systemObjectType.GetHashCode();
+                    ^ _args.Count ^ (_systemObjectType != null ? _systemObjectType.GetHashCode() : 0);
 
         }
 

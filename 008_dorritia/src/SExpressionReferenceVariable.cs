@@ -160,7 +160,7 @@ namespace dorritia
 		/// <returns>The check result.</returns>
 		public override bool CheckValid()
 		{
-			if (_variable == null) {
+			if (_variable == null && !_toArray) {
 				switch (_special)
 				{
 					case SpecialVariable.This:
@@ -348,7 +348,7 @@ namespace dorritia
 		/// <returns> A 32-bit signed integer hash code.</returns>
 		public override int GetHashCode()
 		{
-			return (int)_type * 12345 ^ _variable.GetHashCode();
+			return (int)_type * 12345 ^ (_variable != null ? _variable.GetHashCode() : (int)_special);
 		}
 
 		/// <summary>Determines whether the specified Object is equal to the current Object.</summary>
@@ -360,7 +360,7 @@ namespace dorritia
 			if (o == null) {
 				return false;
 			}
-			return _variable.Equals(o._variable);
+			return Equals(_variable, o._variable) && _special == o._special && Equals(_expr, o._expr);
 		}
 
 	}

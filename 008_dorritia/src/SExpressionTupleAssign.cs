@@ -302,7 +302,8 @@ namespace dorritia
 
 		/// <summary>
 		/// Walks definitions and source forward. It stops when the source runs out, at a wildcard
-		/// dummy, or after a wildcard array took the rest.
+		/// dummy or a wildcard array with an ending side after it, or after a wildcard array took
+		/// the rest.
 		/// </summary>
 		protected void SetStartingSide(Interpreter interpreter, JArray array)
 		{
@@ -329,6 +330,10 @@ namespace dorritia
 										break;
 									}
 								}
+							}
+							else if (_tplasgType == TupleAssignType.CenterWild) {
+								// The ending side fills it with the elements between both sides.
+								finishFlag = true;
 							}
 							else {
 								do {
@@ -392,7 +397,7 @@ namespace dorritia
 							else {
 								do {
 									destAry.Insert(0, new SValue(interpreter.Script, array[index]));
-								} while (--index >= 0);
+								} while (--index >= _processedIndex);
 								finishFlag = true;
 							}
 							break;

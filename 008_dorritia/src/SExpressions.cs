@@ -501,13 +501,14 @@ namespace dorritia
                 }
                 else
                 {
-                    // Every non-null slot is evaluated in order before the operator is applied.
-                    // Operand side effects, including those of both Ternary branches, happen
-                    // regardless of the operator.
-                    rightValues = _exprs
-                        .Select(ex => (ex == null) ? null : ex.GetResult(interpreter))
-                        .ToArray()
-                        ;
+                    // Every non-null slot is evaluated in order before the operator is applied,
+                    // but for &&, ||, ?? and the ternary branches only the operand that the left
+                    // value selects; a skipped slot stays null.
+                    rightValues = new SValue[_exprs.Length];
+                    for (int i = 0; i < _exprs.Length; i++)
+                    {
+                        rightValues[i] = (_exprs[i] == null || IsSkipped(i, rightValues[0])) ? null : _exprs[i].GetResult(interpreter);
+                    }
                     if (CheckValid() == false)
                     {
                         if (_script.Notifies.ErrorList.Count > 0)
@@ -524,6 +525,10 @@ namespace dorritia
                     returnValue = SValue.Operator(_script, Type, rightValues);
                     if (returnValue == null)
                     {
+                        if (rightValues[1] == null)
+                        {
+                            throw new DebuggerException(this, ErrorMessage1, GetDisplayName(Type), rightValues[0].Type.ToString());
+                        }
                         throw new DebuggerException(this, ErrorMessage2, GetDisplayName(Type), rightValues[0].Type.ToString(), rightValues[1].Type.ToString());
                     }
                     // Enum members ordered after Assign are the mutating operators. The left
@@ -548,7 +553,28 @@ namespace dorritia
             }
             catch (NullReferenceException)
             {
-                throw new DebuggerException(this, ErrorMessage2, GetDisplayName(Type), rightValues[0].Type.ToString(), rightValues[1].Type.ToString());
+                // An operand not evaluated yet is named by its expression's type.
+                throw new DebuggerException(this, ErrorMessage2, GetDisplayName(Type), (rightValues?[0]?.Type ?? _exprs[0].ValueType).ToString(), (rightValues?[1]?.Type ?? _exprs[1]?.ValueType)?.ToString());
+            }
+        }
+
+        /// <summary>
+        /// True for an operand that the left value leaves out: the right side of && on false, of
+        /// || and ?? on true, and the ternary branch not chosen.
+        /// </summary>
+        protected bool IsSkipped(int index, SValue left)
+        {
+            switch (Type)
+            {
+                case ExpressionType.CAnd:
+                    return index == 1 && !left.Bool;
+                case ExpressionType.COr:
+                case ExpressionType.FalseCombine:
+                    return index == 1 && left.Bool;
+                case ExpressionType.Ternary:
+                    return index > 0 && (index == 1) != left.Bool;
+                default:
+                    return false;
             }
         }
         /// <summary>
@@ -561,7 +587,7 @@ namespace dorritia
         }
 
         /// <summary>
-        /// Compares the three operand slots pairwise with their own Equals.
+        /// Compares the operator and the three operand slots pairwise with their own Equals.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -570,7 +596,7 @@ namespace dorritia
             {
                 return false;
             }
-            return _exprs.SequenceEqual(right._exprs);
+            return Type == right.Type && _exprs.SequenceEqual(right._exprs);
         }
 
 

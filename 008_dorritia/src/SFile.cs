@@ -168,7 +168,7 @@ namespace dorritia
                 int n;
                 if ((n = dirName.IndexOf(':')) >= 0)
                 {
-                    return (string)new SFile(_script, dirName.Substring(n + 1));
+                    return dirName.Substring(n + 1);
                 }
                 return (string)new SFile(_script, dirName);
             }
@@ -229,7 +229,7 @@ namespace dorritia
         {
             get
             {
-                return (_info.Attributes & FileAttributes.Directory) != 0;
+                return _info != null && (_info.Attributes & FileAttributes.Directory) != 0;
             }
         }
 
@@ -237,7 +237,7 @@ namespace dorritia
         {
             get
             {
-                return (_info.Attributes & FileAttributes.Directory) == 0;
+                return _info != null && (_info.Attributes & FileAttributes.Directory) == 0;
             }
         }
 

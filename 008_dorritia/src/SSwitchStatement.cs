@@ -135,7 +135,10 @@ namespace dorritia
             catch (SBreakOrContinueException e) {
                 // A break ends the switch here. A continue belongs to an enclosing loop and keeps
                 // propagating.
-                if (e.IsContinue) throw;
+                if (e.IsContinue) {
+                    interpreter.PopBlock();
+                    throw;
+                }
             }
             interpreter.PopBlock();
         }

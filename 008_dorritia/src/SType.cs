@@ -97,8 +97,9 @@ namespace dorritia
                 return STypes.Array;
             }
             if (typeof(SValue).IsAssignableFrom(t)) {
-                // An SValue subclass instance reports the type it carries, not its CLR type.
-                return ((SValue)v).Type.Type;
+                // An SValue subclass instance reports the type it carries, not its CLR type; the
+                // subclass's Type itself, like SValue's, is decided at run time.
+                return v is SValue ? ((SValue)v).Type.Type : STypes.RuntimeEvaluate;
             }
             throw new ArgumentException("Invalide value type '" + t.Name + "'!");
         }
@@ -170,6 +171,7 @@ namespace dorritia
             _systemObjectType = s._systemObjectType;
             _systemMethod = s._systemMethod;
             _function = s._function;
+            _forcedValueType = s._forcedValueType;
         }
 
         /// <summary>

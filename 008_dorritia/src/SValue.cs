@@ -90,7 +90,7 @@ namespace dorritia
                     case STypes.Number:
                         switch (SystemObjectManager.GetNType(value.GetType()))
                         {
-                            case NType.Char: break;
+                            case NType.Char: _value = (double)(char)value; break;
                             case NType.Int8: _value = (double)(sbyte)value; break;
                             case NType.UInt8: _value = (double)(byte)value; break;
                             case NType.Int16: _value = (double)(short)value; break;
@@ -1072,11 +1072,9 @@ namespace dorritia
                     switch (values[0].Type.Type)
                     {
                         case STypes.Number:
-                            values[0].Value = ~values[0].Integer;
-                            return values[0];
+                            return new SValue(script, ~values[0].Integer);
                         case STypes.String:
-                            values[0].Value = (~values[0].Integer).ToString();
-                            return values[0];
+                            return new SValue(script, (~values[0].Integer).ToString());
                         case STypes.SystemObject:
                             return values[0].SystemObject.SystemObjectType.CallStaticMethod(script, "~", values[0]);
                     }
@@ -1220,9 +1218,8 @@ namespace dorritia
                     }
                     break;
                 case ExpressionType.Ternary:
-                    // Both branches are already evaluated when this runs. Only the chosen raw
-                    // value is wrapped in a new SValue, and an array or hash inside it is shared,
-                    // not copied.
+                    // Only the chosen branch has been evaluated. Its raw value is wrapped in a new
+                    // SValue, and an array or hash inside it is shared, not copied.
                     return new SValue(script, (values[0].Bool ? values[1].Value : values[2].Value));
                 case ExpressionType.FalseCombine:
                     // Returns the left value when it is truthy, otherwise the right one. 0, "",

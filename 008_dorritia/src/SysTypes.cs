@@ -159,13 +159,13 @@ namespace dorritia
 
 		/// <summary>
 		/// Summing makes the hash independent of order, while Equals still needs the same order.
-		/// Enumerable.Sum on int is checked, so an overflowing total throws OverflowException.
+		/// The sum wraps around instead of overflowing.
 		/// </summary>
 		public override int GetHashCode()
 		{
-			return types.Sum((type) =>
+			return types.Aggregate(0, (sum, type) =>
 			{
-				return type.GetHashCode();
+				return unchecked(sum + type.GetHashCode());
 			});
 		}
 		public override bool Equals(object obj)

@@ -75,7 +75,7 @@ namespace dorritia
 				}
 				catch (Exception ex)
 				{
-					throw new DebuggerException(script.Interpreter.LastSyntax, "With calling system function '%s': '%s'.", name, ex.InnerException.Message);
+					throw new DebuggerException(script.Interpreter.LastSyntax, "With calling system function '%s': '%s'.", name, (ex.InnerException ?? ex).Message);
 				}
 			}
 			else
@@ -111,7 +111,7 @@ namespace dorritia
 				}
 				catch (Exception ex)
 				{
-					throw new DebuggerException(script.Interpreter.LastSyntax, "With setting to system property '%s': '%s'.", name, ex.InnerException.Message);
+					throw new DebuggerException(script.Interpreter.LastSyntax, "With setting to system property '%s': '%s'.", name, (ex.InnerException ?? ex).Message);
 				}
 			}
 		}
@@ -139,7 +139,7 @@ namespace dorritia
 				}
 				catch (Exception ex)
 				{
-					throw new DebuggerException(script.Interpreter.LastSyntax, "With reference from system property '%s': '%s'.", name, ex.InnerException.Message);
+					throw new DebuggerException(script.Interpreter.LastSyntax, "With reference from system property '%s': '%s'.", name, (ex.InnerException ?? ex).Message);
 				}
 			}
 			else

@@ -373,14 +373,15 @@ namespace dorritia
 				foreach(var m in sm.Methods)
 				{
 					var mn = m.Key;
-					if(!_systemMethods.ContainsKey(mn))
+					// A name that earlier classes overloaded already goes to the overload table.
+					if(!_systemMethods.ContainsKey(mn) && !_systemMethodWithTypeNames.Contains(mn))
 					{
 						// 登録されていない場合（まだ一つも実装がない場合）
 						_systemMethods[mn] = m.Value;
 					}
 					else
 					{
-						var om = _systemMethods[mn];
+						var om = _systemMethods.GetValueOrDefault(mn);
 						if(om != null)
 						{
 							_systemMethodsWithType[om.Arguments.GetWithName(mn)] = om;

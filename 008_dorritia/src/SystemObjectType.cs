@@ -300,7 +300,7 @@ namespace dorritia
 			}
 			catch (Exception ex)
 			{
-				throw new DebuggerException(script.Interpreter.LastSyntax, "With calling system function '%s': '%s'.", name, ex.InnerException.Message);
+				throw new DebuggerException(script.Interpreter.LastSyntax, "With calling system function '%s': '%s'.", name, (ex.InnerException ?? ex).Message);
 			}
 		}
 
@@ -321,8 +321,10 @@ namespace dorritia
 			if(this._isEnum)
 				return type.CanConvertTo(new SType(STypes.Number));
 
+			// The cast found must be keyed (target, this type); a cast found by its name alone
+			// converts to another type.
 			var sysMethod = GetMethodWithParameters(CAST_TO_NAME, type, new SType(this));
-			return sysMethod != null;
+			return sysMethod != null && sysMethod.Arguments.Equals(new SysTypes(type, new SType(this)));
 		}
 		/// <summary>
 		/// Follows the same order as CanConvertTo. A regex Group becomes its Index for a number
@@ -341,7 +343,7 @@ namespace dorritia
 			if (!this._isEnum)
 			{
 				var sysMethod = GetMethodWithParameters(CAST_TO_NAME, type, new SType(this));
-				if (sysMethod != null)
+				if (sysMethod != null && sysMethod.Arguments.Equals(new SysTypes(type, new SType(this))))
 				{
 					return CallStaticMethod(script, sysMethod, CAST_TO_NAME, new SValue(script, obj));
 				}
