@@ -296,8 +296,8 @@ public class ScriptTests
 			var d = new DateTime(2024, 1, 5);
 			printf("%s %d %s %s\n", sb.toString(), sb.length, Math.max(3, 7), Math.PI > 3);
 			printf("%d %s %s %s\n", d.year, d.dayOfWeek, DayOfWeek.Monday, Path.getFileName("/a/b/c.txt"));
-			printf("%s %s\n", d.dayOfWeek == DayOfWeek.Friday, d.dayOfWeek != DayOfWeek.Friday);
-			""", "abcd 4 7 true\n2024 Friday Monday c.txt\ntrue false\n");
+			printf("%s %s %s\n", d.dayOfWeek == DayOfWeek.Friday, d.dayOfWeek != DayOfWeek.Friday, rand() != rand());
+			""", "abcd 4 7 true\n2024 Friday Monday c.txt\ntrue false true\n");
 	}
 
 	[Fact]

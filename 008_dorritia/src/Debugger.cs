@@ -233,7 +233,10 @@ namespace dorritia {
 				_noSetpOut = false;
 			}
 
-			if(_isInSystemFunction && _operation != DebugOperation.StepIn && _breakPoints.Contains(new Breakpoint(syntax))){
+			// A breakpoint met in a system function is handled here alone: the first is skipped,
+			// the next pauses once.
+			bool systemFunctionBreak = _isInSystemFunction && _operation != DebugOperation.StepIn && _breakPoints.Contains(new Breakpoint(syntax));
+			if(systemFunctionBreak){
 				if(!_skipBreakPoint){
 					_operation = DebugOperation.Pause;
 					PauseLoop(syntax);
@@ -282,7 +285,7 @@ namespace dorritia {
 
 			// A breakpoint pauses whatever the current operation is, including Run and a step in
 			// progress.
-			if(_breakPoints.Contains(new Breakpoint(syntax))){
+			if(!systemFunctionBreak && _breakPoints.Contains(new Breakpoint(syntax))){
 				_operation = DebugOperation.Pause;
 				PauseLoop(syntax);
 				return;

@@ -131,7 +131,7 @@ namespace dorritia
             try
             {
                 path = script.SCopy.ConvertDestinationDriveDir(path, script.CurrentDirectory);
-                var reader = new StreamReader(path, System.Text.Encoding.GetEncoding(encoding));
+                using var reader = new StreamReader(path, System.Text.Encoding.GetEncoding(encoding));
                 string line;
                 while ((line = reader.ReadLine()) != null)
                 {
@@ -231,10 +231,8 @@ namespace dorritia
 
         public static int rand()
         {
-            // A new generator is seeded on every call. Ticks count 100 ns, so after the shift the
-            // seed changes once every 65536 ticks, about 6.55 ms. Calls within one such window
-            // return the same number.
-            return new Random((int)(DateTime.Now.Ticks >> 16)).Next();
+            // One shared generator, so calls in quick succession give different numbers.
+            return Random.Shared.Next();
         }
     }
 }

@@ -17,6 +17,7 @@ namespace dorritia
         protected Script _script;
         protected Debugger _debugger;
         protected Debugger _saveDebugger;
+        protected bool _isTemporaryDebugOff;
         protected SVariable _args;
         protected SStack _globalStack;
         protected Stack<SStack> _stacks = new Stack<SStack>();
@@ -159,15 +160,17 @@ namespace dorritia
         internal void TemporaryDebugOff()
         {
             // Must pair with RestoreTemporaryDebugOff and cannot nest. A second call before
-            // restoring throws.
-            if (_saveDebugger != null) { throw new InvalidOperationException(); }
+            // restoring throws. It pairs also while no debugger is attached.
+            if (_isTemporaryDebugOff) { throw new InvalidOperationException(); }
+            _isTemporaryDebugOff = true;
             _saveDebugger = _debugger;
             _debugger = null;
         }
 
         internal void RestoreTemporaryDebugOff()
         {
-            if (_saveDebugger == null) { throw new InvalidOperationException(); }
+            if (!_isTemporaryDebugOff) { throw new InvalidOperationException(); }
+            _isTemporaryDebugOff = false;
             _debugger = _saveDebugger;
             _saveDebugger = null;
         }

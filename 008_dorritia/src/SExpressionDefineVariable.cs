@@ -171,9 +171,8 @@ namespace dorritia
 
             if (t == null)
                 return false;
-            if (_variable.Equals(t._variable))
-                return true;
-            return _initExpr == null ? false : _initExpr.Equals(t._initExpr);
+            // The variable and the initializer must both match.
+            return _variable.Equals(t._variable) && Equals(_initExpr, t._initExpr);
         }
     }
 }

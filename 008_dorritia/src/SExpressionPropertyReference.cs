@@ -149,7 +149,7 @@ namespace dorritia
 
                     // A property function is replaced by its getter's result, called with
                     // thisValue. Other function values are returned uncalled.
-                    SFunction getterFunction = result.Function;
+                    SFunction getterFunction = result?.Function;
                     if (getterFunction != null)
                     {
                         if (getterFunction.IsProperty)
@@ -219,7 +219,8 @@ namespace dorritia
             {
                 SValue hashObjectKey = new SValue(interpreter.Script, HASH_OBJECT_STATIC_KEY);
                 SValue pickupKey = new SValue(interpreter.Script, _id);
-                if (hash.ContainsKey(hashObjectKey) &&
+                // A direct entry comes first, as when reading.
+                if (!hash.ContainsKey(pickupKey) && hash.ContainsKey(hashObjectKey) &&
                     hash[hashObjectKey].Hash.ContainsKey(pickupKey))
                 {
                     // Hash object type

@@ -1549,7 +1549,7 @@ namespace dorritia
                         case STypes.Path:
                         case STypes.SystemObject:
                         case STypes.SystemFunction: rstr = _value.ToString(); break;
-                        case STypes.String: rstr = (string)_value; break;
+                        case STypes.String: rstr = _expressions == null ? (string)_value : GetInterpolationString(); break;
                         case STypes.Function: rstr = Function.Name + "()"; break;
                         case STypes.Array:
                             List<SValue> array = Array;

@@ -143,7 +143,7 @@ namespace dorritia
 
 		public override string ToString()
 		{
-			return base.ToString() + " : " + _name + "=" + base.ToString() + (_isAny ? "..." : "");
+			return Type.ToString() + " : " + _name + "=" + base.ToString() + (_isAny ? "..." : "");
 		}
 	}
 }

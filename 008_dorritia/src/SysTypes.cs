@@ -257,11 +257,11 @@ namespace dorritia
 		{
 			object[] objArgs = this.arguments.ConvertValues(script, args, argumentCount);
 
-			if(specialArgumentObject == null && specialArgumentObject != null)
+			if(specialArgumentObject == null && specialArgumentName != null)
 			{
 				throw new ArgumentException("The constructor of '" + type.Name + "' need a special argument object.");
 			}
-			else if(specialArgumentObject != null && specialArgumentObject == null)
+			else if(specialArgumentObject != null && specialArgumentName == null)
 			{
 				throw new ArgumentException("The constructor of '" + type.Name + "' does not need a special argument object.");
 			}
@@ -271,7 +271,7 @@ namespace dorritia
 				// ahead of the converted script arguments.
 				object[] newObjArgs = new object[objArgs.Length + 1];
 				newObjArgs[0] = specialArgumentObject;
-				for(int i = 0; i < args.Length; i++)
+				for(int i = 0; i < objArgs.Length; i++)
 				{
 					newObjArgs[i + 1] = objArgs[i];
 				}
@@ -572,9 +572,13 @@ namespace dorritia
 					}
 				}
 			}
+			else if(this.property != null)
+			{
+				this.property.SetValue(null, type.ConvertValue(script, arg));
+			}
 			else
 			{
-				this.field.SetValue(null, arg);
+				this.field.SetValue(null, type.ConvertValue(script, arg));
 			}
 		}
 

@@ -117,11 +117,17 @@ namespace dorritia
 						return cssys.FindFirstFileReturn.Continue;
 					}, true)
 				.HasValue)
+				{
+					interpreter.PopBlock();
 					throw new DebuggerException(this, "The path '%s' is not found.", file.FullPath);
+				}
 				interpreter.PopBlock();
 			}
 			else
+			{
+				interpreter.PopBlock();
 				throw new DebuggerException(this, "An object is not a path.");
+			}
 		}
 	}
 }

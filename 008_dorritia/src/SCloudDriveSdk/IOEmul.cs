@@ -79,9 +79,10 @@ namespace SCloudDriveSdk
 					if(rv == cssys.FindFirstFileReturn.Quit) { _quit = true; return count; }
 					if(rv == cssys.FindFirstFileReturn.FileFound)
                     {
-						// For a folder, FileFound ends the search with null. For a file or a
-						// Return entry it throws OperationCanceledException, which callers must
-						// catch.
+						// For a folder, FileFound ends the search with null, also from a nested
+						// folder. For a file or a Return entry it throws
+						// OperationCanceledException, which callers must catch.
+						_quit = true;
 						return null;
                     }
                     // SkipDescendants keeps the folder in the count but does not enter it.
@@ -96,7 +97,7 @@ namespace SCloudDriveSdk
 						    {
 							    count += rlen2.Value;
 						    }
-						    if(_quit) return count;
+						    if(_quit) return rlen2 == null ? null : count;
 						}
                     }
                 }
