@@ -25,6 +25,7 @@ namespace dorritia
         protected SValue _returnValue;
         protected bool _hasNext = true;
         protected bool _stopped;
+        protected bool _disposed;
         protected Mutex _mutex = new Mutex();
 
         public Coprocess(ThreadStart threadDelegate, SFunction function, Interpreter interpreter, Stack<SStack> stacks)
@@ -113,8 +114,24 @@ namespace dorritia
         public SValue Current => _returnValue;
         object IEnumerator.Current => _returnValue;
 
+        /// <summary>
+        /// Called by the consumer, which holds the mutex between turns. A generator that still
+        /// waits for its turn is resumed once to unwind as on a return and end its thread; then
+        /// the mutex is closed.
+        /// </summary>
         public void Dispose()
         {
+            if (_disposed)
+            {
+                return;
+            }
+            _disposed = true;
+            if (_hasNext)
+            {
+                this.IsStopped = false;
+            }
+            _mutex.ReleaseMutex();
+            _mutex.Dispose();
             _thread = null;
         }
 
@@ -171,7 +188,7 @@ namespace dorritia
             else
             {
                 this.ReleaseMutex();
-                this.Dispose();
+                _thread = null;
             }
         }
 
@@ -183,7 +200,7 @@ namespace dorritia
             // Must be true before the release so that the waiting MoveNext loop exits.
             _stopped = true;
             this.ReleaseMutex();
-            this.Dispose();
+            _thread = null;
         }
 
         // スレッド側からよぶメソッド
@@ -208,6 +225,11 @@ namespace dorritia
             _function.PushFunctionState(_interpreter, IsPropertySetter, _bodyStack);
             _bodyStack = _interpreter.CurrentStack;
             _interpreter.PushCoprocess(this);
+            if (_disposed)
+            {
+                // The consumer has stopped: the body unwinds as on a plain return.
+                throw new SReturnException((SValue)null);
+            }
             if (!isFunctionStart)
             {
                 // The first entry skips Polling. Later resumes let the debugger stop where the
