@@ -321,10 +321,16 @@ namespace dorritia
 			if(this._isEnum)
 				return type.CanConvertTo(new SType(STypes.Number));
 
-			// The cast found must be keyed (target, this type); a cast found by its name alone
-			// converts to another type.
+			return GetCastMethod(type) != null;
+		}
+		/// <summary>
+		/// The implicit operator keyed (target, this type), or null. A cast found by its name alone
+		/// converts to another type, so it does not count.
+		/// </summary>
+		protected SysMethod GetCastMethod(SType type)
+		{
 			var sysMethod = GetMethodWithParameters(CAST_TO_NAME, type, new SType(this));
-			return sysMethod != null && sysMethod.Arguments.Equals(new SysTypes(type, new SType(this)));
+			return sysMethod != null && sysMethod.Arguments.Equals(new SysTypes(type, new SType(this))) ? sysMethod : null;
 		}
 		/// <summary>
 		/// Follows the same order as CanConvertTo. A regex Group becomes its Index for a number
@@ -342,8 +348,8 @@ namespace dorritia
 
 			if (!this._isEnum)
 			{
-				var sysMethod = GetMethodWithParameters(CAST_TO_NAME, type, new SType(this));
-				if (sysMethod != null && sysMethod.Arguments.Equals(new SysTypes(type, new SType(this))))
+				var sysMethod = GetCastMethod(type);
+				if (sysMethod != null)
 				{
 					return CallStaticMethod(script, sysMethod, CAST_TO_NAME, new SValue(script, obj));
 				}
