@@ -85,7 +85,7 @@ public class DebuggerTests
 	/// served, connects, waits for the first pause and hands the page to paused, which must lead
 	/// the script to its end. Then ends the session, checks for exit code 0 and returns stdout.
 	/// </summary>
-	static async Task<string> Debug(string script, int breakLine, string[] watches, Action<Page> paused)
+	static async Task<string> Debug(string script, int breakLine, string[] watches, Action<Page> paused, string program = null)
 	{
 		var dir = Directory.CreateTempSubdirectory("scopy2-debug-").FullName;
 		var main = Path.Combine(dir, "main.txt");
@@ -98,7 +98,7 @@ public class DebuggerTests
 
 		var port = HttpServerTests.FreePort();
 		var info = new ProcessStartInfo("dotnet") { WorkingDirectory = dir, RedirectStandardOutput = true, RedirectStandardError = true };
-		foreach (var arg in new[] { Path.Combine(ScriptTests.ProgramDir, "scopy2.dll"), "--debugger", $"127.0.0.1:{port}", "main.txt" })
+		foreach (var arg in new[] { Path.Combine(program ?? ScriptTests.ProgramDir, "scopy2.dll"), "--debugger", $"127.0.0.1:{port}", "main.txt" })
 			info.ArgumentList.Add(arg);
 		using var process = Process.Start(info);
 		try
@@ -173,5 +173,24 @@ public class DebuggerTests
 			page.WaitFor("CloseDebugger");
 		});
 		Assert.EndsWith("end\n", stdout);
+	}
+
+	[Fact]
+	public async Task BreakpointInAScriptFunctionCalledBackByAPlugin()
+	{
+		// The first hit inside the plugin's call is skipped; the second pauses, and a step from
+		// there runs the line before pausing again.
+		var stdout = await Debug("function f() {\n\tloop (i : 2) {\n\t\tprint($\"{i}\");\n\t}\n\tprint(\"after\");\n}\ncallBack(f);\n", 3, new string[0], page =>
+		{
+			Assert.Equal(3, page.Received.Last(p => p.Name == "SetFileBreakHit").GetInt("line"));
+			Assert.Contains("i=1", Page.Rows(page.Received.Last(p => p.Name == "VariableViewSetItems")));
+			page.Received = new();
+			page.Send("Command", ("id", "Stepover"), ("checked", false));
+			page.WaitFor("Pause");
+			Assert.Equal(new[] { "1\n" }, page.Received.Where(p => p.Name == "Output").Select(p => p.GetString("text")));
+			page.Send("Command", ("id", "RunStop"), ("checked", true));
+			page.WaitFor("CloseDebugger");
+		}, ScriptTests.ProgramWithPlugin());
+		Assert.Equal("01after", stdout);
 	}
 }

@@ -318,14 +318,21 @@ public class ScriptTests
 		Assert.Equal((0, "2 two true\n/a/b txt c.txt c\ntrue true\n2 y\n"), (code, stdout));
 	}
 
-	[Fact]
-	public void Plugins()
+	/// <summary>A copy of the program with SamplePlugin beside it.</summary>
+	public static string ProgramWithPlugin()
 	{
 		var program = Dir();
 		foreach (var file in Directory.GetFiles(ProgramDir))
 			File.Copy(file, Path.Combine(program, Path.GetFileName(file)));
 		var plugin = Path.Combine(ProgramDir, "../../../../../../tests/SamplePlugin/bin", new DirectoryInfo(AppContext.BaseDirectory).Parent.Name, "net10.0/SamplePlugin.dll");
 		File.Copy(plugin, Path.Combine(program, "SamplePlugin.dll"));
+		return program;
+	}
+
+	[Fact]
+	public void Plugins()
+	{
+		var program = ProgramWithPlugin();
 		var dir = Dir();
 		File.WriteAllText(Path.Combine(dir, "main.txt"), "var g = new Greeter(\"bob\");\nvar h = new Greeter(\"bob\");\nprint(g.greet() + \" \" + shout(\"hey\") + \"\\n\");\nprintf(\"%s %s\\n\", g == g, g == h);\n");
 		Assert.Equal((0, "hello bob HEY!\ntrue false\n", ""), RunProgram(program, dir, "main.txt"));

@@ -234,13 +234,15 @@ namespace dorritia {
 			}
 
 			// A breakpoint met in a system function is handled here alone: the first is skipped,
-			// the next pauses once.
+			// the next pauses once, and the step chosen there starts at the next poll.
 			bool systemFunctionBreak = _isInSystemFunction && _operation != DebugOperation.StepIn && _breakPoints.Contains(new Breakpoint(syntax));
+			bool systemFunctionPaused = false;
 			if(systemFunctionBreak){
 				if(!_skipBreakPoint){
 					_operation = DebugOperation.Pause;
 					PauseLoop(syntax);
 					_isInSystemFunction=false;
+					systemFunctionPaused = true;
 				}else{
 					_skipBreakPoint = false;
 				}
@@ -281,6 +283,10 @@ namespace dorritia {
 				}else if(levelUpDown < 0) {
 					_stepCount = (isCoprocessing && _operation != DebugOperation.StepOver && _operation != DebugOperation.StepOut) ? 1 : 2;
 				}
+			}
+
+			if(systemFunctionPaused){
+				return;
 			}
 
 			// A breakpoint pauses whatever the current operation is, including Run and a step in

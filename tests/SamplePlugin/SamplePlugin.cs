@@ -11,6 +11,7 @@ public class Greeter
 public static class SampleFunctions
 {
 	public static string shout(string text) => text.ToUpper() + "!";
+	public static SValue callBack(object _script, SValue function) => function.CallFunction(((Script)_script).Interpreter, new SValue[0], null);
 }
 
 public class SamplePlugin : IPlugin
