@@ -135,13 +135,9 @@ namespace SCalcTextBox
                 _adorner.AnimDuration = 0;
                 _isShow = false;
                 _adorner.Hide(noAnimation);
-                _timer.Stop();
                 _adorner.AnimDuration = 300;
             }
-            else
-            {
-                _timer.Stop();
-            }
+            _timer.Stop();
         }
 
         void TimerFunc(object? sender, EventArgs e)
