@@ -46,15 +46,15 @@ namespace CsCalcLib {
         /// yields nothing until Reset is called.
         /// </summary>
         internal class IVariablesEnumerator : IEnumerator<KeyValuePair<string, SCValue>>, IEnumerable<KeyValuePair<string, SCValue>>, IEnumerable {
-            IValue[] _variavbles;
+            IValue[] _variables;
             int _index;
             KeyValuePair<string, SCValue> _current;
-            public IVariablesEnumerator(Dictionary<string, IValue> variavbles, bool assignedOnly) {
+            public IVariablesEnumerator(Dictionary<string, IValue> variables, bool assignedOnly) {
                 if(assignedOnly) {
-                    _variavbles = variavbles.Select(v => v.Value)
+                    _variables = variables.Select(v => v.Value)
                             .Where(v => !v.IsSetByProgram).ToArray();
                 } else {
-                    _variavbles = variavbles.Select(v => v.Value).ToArray();
+                    _variables = variables.Select(v => v.Value).ToArray();
                 }
             }
             public KeyValuePair<string, SCValue> Current {
@@ -76,8 +76,8 @@ namespace CsCalcLib {
                 return this;
             }
             public bool MoveNext() {
-                if(_index < _variavbles.Length) {
-                    var variable = _variavbles[_index++];
+                if(_index < _variables.Length) {
+                    var variable = _variables[_index++];
                     // The pair carries the stored Value, not ActualValue. An action variable's
                     // callback is not run here.
                     _current = new KeyValuePair<string, SCValue>(variable.Id, variable.Value);
@@ -103,8 +103,8 @@ namespace CsCalcLib {
             Initialize();
             // The constants are program-set, so an assignment in an expression cannot overwrite
             // them. Adding either name again throws, because Dictionary.Add rejects duplicates.
-            AddVariable("PI", (object)3.1415926535897932384626433833m);
-            AddVariable("e", (object)2.7182818284590452353602874714m);
+            AddVariable("PI", 3.1415926535897932384626433833m);
+            AddVariable("e", 2.7182818284590452353602874714m);
         }
         public object UserObject {
             get; set;
@@ -424,7 +424,7 @@ namespace CsCalcLib {
                 if(Result != null) {
                     // The value is read as decimal and then narrowed to double, so precision
                     // beyond double is lost.
-                    return (double)Result.Decimal!;
+                    return (double)Result.Decimal;
                 } else {
                     return null;
                 }

@@ -259,22 +259,22 @@ public class SCValue
 
         if (spl[0].Contains('/') || (!spl[0].StartsWith('-') && spl[0].Contains('-')) || spl[0].StartsWith('#') || spl.Length > 1)
         {
-            string[] ydm = spl[0].Split("/-".ToCharArray());
+            string[] dateParts = spl[0].Split("/-".ToCharArray());
 
-            switch (ydm.Length)
+            switch (dateParts.Length)
             {
                 case 1:
                     // '@' gives a relative value with year and month 0; '#' or no prefix fills in
                     // the current month and year.
-                    if (ydm[0].StartsWith('@'))
+                    if (dateParts[0].StartsWith('@'))
                     {
-                        ydm[0] = ydm[0].Substring(1);
+                        dateParts[0] = dateParts[0].Substring(1);
                         mm = 0;
                         yy = 0;
                     }
-                    else if (ydm[0].StartsWith('#'))
+                    else if (dateParts[0].StartsWith('#'))
                     {
-                        ydm[0] = ydm[0].Substring(1);
+                        dateParts[0] = dateParts[0].Substring(1);
                         mm = today.Month;
                         yy = today.Year;
                     }
@@ -284,40 +284,40 @@ public class SCValue
                         yy = today.Year;
                     }
                     
-                    dd = int.Parse(ydm[0]);
+                    dd = int.Parse(dateParts[0]);
                     break;
                 case 2:
-                    if (ydm[0].StartsWith('@'))
+                    if (dateParts[0].StartsWith('@'))
                     {
-                        ydm[0] = ydm[0].Substring(1);
+                        dateParts[0] = dateParts[0].Substring(1);
                         yy = 0;
                     }
-                    else if (ydm[0].StartsWith('#'))
+                    else if (dateParts[0].StartsWith('#'))
                     {
-                        ydm[0] = ydm[0].Substring(1);
+                        dateParts[0] = dateParts[0].Substring(1);
                         yy = today.Year;
                     }
                     else
                     {
                         yy = today.Year;
                     }
-                    mm = int.Parse(ydm[0]);
-                    dd = int.Parse(ydm[1]);
+                    mm = int.Parse(dateParts[0]);
+                    dd = int.Parse(dateParts[1]);
                     break;
                 case 3:
                     // SDate.Location decides whether three parts read as year-month-day or
                     // month-day-year.
                     if (SDate.Location == SDate.LocationType.YMD)
                     {
-                        yy = int.Parse(ydm[0]);
-                        mm = int.Parse(ydm[1]);
-                        dd = int.Parse(ydm[2]);
+                        yy = int.Parse(dateParts[0]);
+                        mm = int.Parse(dateParts[1]);
+                        dd = int.Parse(dateParts[2]);
                     }
                     else
                     {
-                        mm = int.Parse(ydm[0]);
-                        dd = int.Parse(ydm[1]);
-                        yy = int.Parse(ydm[2]);
+                        mm = int.Parse(dateParts[0]);
+                        dd = int.Parse(dateParts[1]);
+                        yy = int.Parse(dateParts[2]);
                     }
                     break;
                 default:
@@ -347,11 +347,11 @@ public class SCValue
         }
         else
         {
-            var sp1 = spl[0].Split(':');
+            var timeParts = spl[0].Split(':');
             // Text with only colons: '@' sets the date to zero, otherwise today's date.
-            if(sp1[0].StartsWith('@'))
+            if(timeParts[0].StartsWith('@'))
             {
-                sp1[0] = sp1[0].Substring(1);
+                timeParts[0] = timeParts[0].Substring(1);
                 dd = mm = yy = 0;
             }
             else
@@ -361,20 +361,20 @@ public class SCValue
                 dd = today.Day;
             }
 
-            switch(sp1.Length)
+            switch(timeParts.Length)
             {
                 case 1:
                     // A single part here replaces the day only.
-                    dd = int.Parse(sp1[0]);
+                    dd = int.Parse(timeParts[0]);
                     break;
                 case 2:
-                    hh = int.Parse(sp1[0]);
-                    nn = int.Parse(sp1[1]);
+                    hh = int.Parse(timeParts[0]);
+                    nn = int.Parse(timeParts[1]);
                     break;
                 case 3:
-                    hh = int.Parse(sp1[0]);
-                    nn = int.Parse(sp1[1]);
-                    ss = int.Parse(sp1[2]);
+                    hh = int.Parse(timeParts[0]);
+                    nn = int.Parse(timeParts[1]);
+                    ss = int.Parse(timeParts[2]);
                     break;
                 default:
                     throw new ArgumentException("The time string format is illegal.");

@@ -211,8 +211,7 @@ public static class SystemFunctions
         {
             if (m.IsStatic && m.IsPublic)
             {
-                Function f = new(m);
-                _functions.Add(f);
+                _functions.Add(new(m));
             }
         }
     }
