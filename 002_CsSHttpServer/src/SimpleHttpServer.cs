@@ -304,17 +304,17 @@ public class SimpleHttpServer
       var message = new List<byte>();
       while( _webSocket!.State == WebSocketState.Open ) {
          try{
-            var receivBuffer = new ArraySegment<byte>( new byte[PacketSize] );
-            var receivResult = _webSocket.ReceiveAsync( receivBuffer, CancellationToken.None ).Result;
+            var receiveBuffer = new ArraySegment<byte>( new byte[PacketSize] );
+            var receiveResult = _webSocket.ReceiveAsync( receiveBuffer, CancellationToken.None ).Result;
             // Only the first Count bytes of the buffer hold the received data. A message longer
             // than the buffer is gathered over its reads until its end.
-            message.AddRange( receivBuffer.Take( receivResult.Count ) );
-            if( !receivResult.EndOfMessage ) {
+            message.AddRange( receiveBuffer.Take( receiveResult.Count ) );
+            if( !receiveResult.EndOfMessage ) {
                continue;
             }
             var bytes = message.ToArray();
             message.Clear();
-            switch( receivResult.MessageType ) {
+            switch( receiveResult.MessageType ) {
                case WebSocketMessageType.Binary: {
                   SimpleListener?.OnWebsocketReceivedBinary( bytes );
                   break;
@@ -327,8 +327,8 @@ public class SimpleHttpServer
                   // Echoes the client's close status back, or uses 1000 (normal closure) when the
                   // client sent none.
                   CloseWebsocket(
-                     (WebSocketCloseStatus)(receivResult.CloseStatus.HasValue? (int)receivResult.CloseStatus.Value : 1000),
-                     receivResult.CloseStatusDescription.Length > 0? receivResult.CloseStatusDescription : "Closed by client normaly" );
+                     receiveResult.CloseStatus ?? WebSocketCloseStatus.NormalClosure,
+                     receiveResult.CloseStatusDescription.Length > 0? receiveResult.CloseStatusDescription : "Closed by client normaly" );
                   break;
                }
             }
