@@ -72,7 +72,7 @@ namespace ColorDialog
 			_dir = new DirectionCtl();
 			_dir.Width = 80;
 			_dir.Height = 80;
-			_dir.ValueChanged += dir_ValueChanded;
+			_dir.ValueChanged += dir_ValueChanged;
 
 			_dirStack.Children.Add(_dir);
 			_dirText.Text = "0";
@@ -129,7 +129,7 @@ namespace ColorDialog
                 // preview from the new state.
                 if (value is System.Windows.Media.LinearGradientBrush gbr) {
                     //=== gradiant
-                    var br = (System.Windows.Media.LinearGradientBrush)gbr.Clone();
+                    var br = gbr.Clone();
                     SetStartEndPoint(br);
 					_gradient.Collection = br.GradientStops;
 					_color.Background = br;
@@ -137,7 +137,7 @@ namespace ColorDialog
 
 				} else if ((value is System.Windows.Media.SolidColorBrush mb)) {
                     //=== color
-                    var br = (System.Windows.Media.SolidColorBrush)mb.Clone();
+                    var br = mb.Clone();
 					// For a solid brush, only _rgba is set here. Sliders and text boxes are filled
 					// from it in OnLoaded, so this setter must run before the dialog is shown for
 					// them to match.
@@ -146,7 +146,7 @@ namespace ColorDialog
 
 				} else if ((value is System.Windows.Media.ImageBrush ib)) {
                     //=== parts
-                    var br = (System.Windows.Media.ImageBrush)ib.Clone();
+                    var br = ib.Clone();
 					// An ImageSource that is not a BitmapImage leaves _bimage null, and the getter
 					// then returns null for the picture tab.
 					_bimage = br.ImageSource as BitmapImage;
@@ -293,20 +293,18 @@ namespace ColorDialog
 
 		private void colorLib_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
 		{
-			var lb = (_colorLib);
+			if (_colorLib.SelectedIndex >= 0) {
+				SRGBA rgba = _items[_colorLib.SelectedIndex].Color;
 
-			if (lb.SelectedIndex >= 0) {
-				SRGBA rgba = _items[lb.SelectedIndex].Color;
-
-				var ir = _rgba.R = rgba.R;
-				var ig = _rgba.G = rgba.G;
-				var ib = _rgba.B = rgba.B;
+				_rgba.R = rgba.R;
+				_rgba.G = rgba.G;
+				_rgba.B = rgba.B;
 				// Alpha is copied as nullable; a null alpha shows as 255 on the slider and text.
-				var ia = _rgba.A = rgba.A;
+				_rgba.A = rgba.A;
 
-				int vr = ir;
-				int vg = ig;
-				int vb = ib;
+				int vr = _rgba.R;
+				int vg = _rgba.G;
+				int vb = _rgba.B;
 				int va = 255;
 				if (_rgba.A != null) {
 					va = _rgba.A.Value;
@@ -382,14 +380,14 @@ namespace ColorDialog
 
 		/// <summary>
 		/// Works in a unit square centred on (0.5, 0.5). The line runs from 5 to 5 + SideLength
-		/// units out from the centre along the given direction, and squareSide is about half of
+		/// units out from the centre along the given direction, and squareSide is half of
 		/// SideLength. Each returned point is where that line meets the line through a pair of
 		/// corners of a square rotated with the direction. The result is a pair of candidate
 		/// points, not a clipped segment.
 		/// </summary>
 		public Point[] GetSegmentIntersectionPoints(double radians)
 		{
-			double squareSide = 0.7065;
+			double squareSide = SideLength / 2;
 
 			// 軸線の開始点と終了点を計算する
 			double lineStartX = 0.5 + Math.Cos(radians) * 5;
@@ -457,7 +455,7 @@ namespace ColorDialog
 			return null;
 		}
 
-		private void dir_ValueChanded(object obj, double dir)
+		private void dir_ValueChanged(object obj, double dir)
 		{
 			int val = (int)(dir * 180 / Math.PI);
 			_dirText.Text = val.ToString();

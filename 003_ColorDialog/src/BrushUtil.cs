@@ -17,7 +17,7 @@ namespace ColorDialog {
         /// Brush types other than the three handled write nothing and return false. Returns false
         /// also when an image brush cannot be written to the given file path.
         /// </summary>
-        public static bool SaveBrush(Brush brush, ByteBuffer buf, string saveImageBurushToFilePath) {
+        public static bool SaveBrush(Brush brush, ByteBuffer buf, string saveImageBrushToFilePath) {
             if (brush == null) {
                 buf.PutByte(255);
             }
@@ -52,7 +52,7 @@ namespace ColorDialog {
                 buf.PutDouble(img.Viewport.Height);
                 // With no path, the image goes into the buffer as BMP bytes. With a path, only the
                 // path goes into the buffer and the image is written to that file.
-                if (saveImageBurushToFilePath == null) {
+                if (saveImageBrushToFilePath == null) {
                     buf.PutBool(true);
                     // The image source is cast to BitmapImage, so any other ImageSource type
                     // reaches the encoder as null.
@@ -60,10 +60,10 @@ namespace ColorDialog {
                     buf.PutBytes(arr);
                 } else {
                     buf.PutBool(false);
-                    buf.PutString(saveImageBurushToFilePath);
+                    buf.PutString(saveImageBrushToFilePath);
                     // The tag, stretch, viewport and path are already in the buffer when this
                     // fails, so a false return leaves a partial record behind.
-                    if (!SaveImage(src, saveImageBurushToFilePath)) {
+                    if (!SaveImage(src, saveImageBrushToFilePath)) {
                         return false;                        
                     }
                 }

@@ -83,21 +83,21 @@ namespace ColorDialog {
         /// overwritten with the current color.
         /// </summary>
         protected void UpdateGradientBarAndColor() {
-            int a = Color.R;
-            int b = Color.G;
-            int c = Color.B;
-            _grdR.Fill = SSys.SDrawing.GradientBrush(SSys.SRGBA.FromRGB(0, b, c), SSys.SRGBA.FromRGB(255, b, c), true);
-            _grdG.Fill = SSys.SDrawing.GradientBrush(SSys.SRGBA.FromRGB(a, 0, c), SSys.SRGBA.FromRGB(a, 255, c), true);
-            _grdB.Fill = SSys.SDrawing.GradientBrush(SSys.SRGBA.FromRGB(a, b, 0), SSys.SRGBA.FromRGB(a, b, 255), true);
+            int r = Color.R;
+            int g = Color.G;
+            int b = Color.B;
+            _grdR.Fill = SSys.SDrawing.GradientBrush(SSys.SRGBA.FromRGB(0, g, b), SSys.SRGBA.FromRGB(255, g, b), true);
+            _grdG.Fill = SSys.SDrawing.GradientBrush(SSys.SRGBA.FromRGB(r, 0, b), SSys.SRGBA.FromRGB(r, 255, b), true);
+            _grdB.Fill = SSys.SDrawing.GradientBrush(SSys.SRGBA.FromRGB(r, g, 0), SSys.SRGBA.FromRGB(r, g, 255), true);
             _grdA.Fill = SSys.SDrawing.GradientBrush("#000", "#FFF", true);
             _color.Background = SDrawing.ColorBrush(Color);
             var selidx = _colorLib.SelectedIndex;
             if (selidx >= 0) {
                 // A is nullable. Without alpha, the swatch is stored as RGB only.
                 if (Color.A != null) {
-                    _items[selidx].Color = SRGBA.FromRGBA(a, b, c, (int)Color.A);
+                    _items[selidx].Color = SRGBA.FromRGBA(r, g, b, (int)Color.A);
                 } else {
-                    _items[selidx].Color = SRGBA.FromRGB(a, b, c);
+                    _items[selidx].Color = SRGBA.FromRGB(r, g, b);
                 }
             }
         }
@@ -271,8 +271,7 @@ namespace ColorDialog {
         /// </summary>
         private void colorLib_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            var lb = _colorLib;
-            var selidx = lb.SelectedIndex;
+            var selidx = _colorLib.SelectedIndex;
             if (selidx >= 0) {
                 var clr = _items[selidx].Color;
                 Color.R = clr.R; 

@@ -97,7 +97,7 @@ class DirectionCtl: System.Windows.FrameworkElement {
 		if( e.LeftButton == System.Windows.Input.MouseButtonState.Pressed ){
 			// Capture keeps MouseMove and MouseUp arriving while the drag leaves the control, so
 			// the angle follows the pointer anywhere.
-			_direction = DirectionFromPos(e.GetPosition((IInputElement)this));
+			_direction = DirectionFromPos(e.GetPosition(this));
 			_isDrag = true;
 			CaptureMouse();
 			Update();
@@ -106,7 +106,7 @@ class DirectionCtl: System.Windows.FrameworkElement {
 	public
 		void OnMouseMove( object sender , MouseEventArgs e ){
 		if( _isDrag ){
-			_direction = DirectionFromPos(e.GetPosition((IInputElement)this));
+			_direction = DirectionFromPos(e.GetPosition(this));
 			Update();
 		}
 	}
