@@ -12,9 +12,9 @@ namespace CsSCPOH
 	{
 		protected Boolean _useCompress;
 		private const int HeaderSize = 7;
-		private Encoding s_sjis = Encoding.GetEncoding("SHIFT-JIS");
+		private Encoding _sjis = Encoding.GetEncoding("SHIFT-JIS");
 		protected cssys.ByteBuffer _buffer = null;
-		protected bool _isWritting = false;
+		protected bool _isWriting = false;
 
 		static SCPOHSerializeManager()
 		{
@@ -35,7 +35,7 @@ namespace CsSCPOH
 		{
 			if (_buffer != null)
 				return;
-			_isWritting = true;
+			_isWriting = true;
 			_useCompress = useCompress;
 			_buffer = new cssys.ByteBuffer(8192);
 		}
@@ -44,9 +44,9 @@ namespace CsSCPOH
 		{
 			if (_buffer==null) 
 				return;
-			if (_isWritting) {
+			if (_isWriting) {
 				//パッケージ名を入力
-				_buffer.PutString(packet.Name, s_sjis);
+				_buffer.PutString(packet.Name, _sjis);
 				//パッケージIDを入力
 				_buffer.PutShort(packet.PacketId);
 				//パッケージの内容を入力
@@ -62,37 +62,37 @@ namespace CsSCPOH
 				size = data.Length;
 			else if (size < data.Length)
 				data = data[..size];	//受信サイズ分だけがデータ
-			_isWritting = false;
+			_isWriting = false;
 			//magic
 
 			if (data.Length < HeaderSize || data[0] != 0xbc || data[1] != 0xde) {
 				_buffer = null;
 			} else {
 				//書き込み時のハッシュを読み込む
-				var s_xxhash_src = BitConverter.ToInt32(data, 3);
+				var xxhashSrc = BitConverter.ToInt32(data, 3);
 				//書き込み時のフラグによって処理中身を切り替える
-				int s_xxhash_dst;
+				int xxhashDst;
 				if (data[2] != 0) {
 					//異なっている場合、bytesをデコードして設定する必要がある
 					//データサイズ
-					var rsize = data.Length - 7;
+					var rsize = data.Length - HeaderSize;
 					//新しいデータ領域
 					byte[] target = new byte[rsize];
-					System.Buffer.BlockCopy(data, 7, target, 0, rsize);
+					System.Buffer.BlockCopy(data, HeaderSize, target, 0, rsize);
 					//デコード
 					target = cssys.SLZ4.Decompress(target);
 					_buffer = new cssys.ByteBuffer(target, 0);
 					//ハッシュを新しい結果から計算する
-					s_xxhash_dst = cssys.XXHash.GetXXHash(target);
+					xxhashDst = cssys.XXHash.GetXXHash(target);
 				} else {
 					//同一の場合、単にcssys.ByteBufferの既存クラスを流用
-					_buffer = new cssys.ByteBuffer(data, 7);
+					_buffer = new cssys.ByteBuffer(data, HeaderSize);
 					//ハッシュを引数で受けた、ソースから計算
-					s_xxhash_dst = cssys.XXHash.GetXXHash(data, 7);
+					xxhashDst = cssys.XXHash.GetXXHash(data, HeaderSize);
 				}
 				//ハッシュの比較（send/recv間でエラーがあるか調査する）
 				//書き込み元のハッシュと、読み込んだ結果のハッシュの、比較を行なう
-				if (s_xxhash_src != s_xxhash_dst) {
+				if (xxhashSrc != xxhashDst) {
 					_buffer = null;
 				}
 			}
@@ -102,53 +102,51 @@ namespace CsSCPOH
 		{
 			if (_buffer == null)
 				return null;
-			if (!_isWritting) {
-				var packetName = _buffer.GetString(s_sjis);
+			if (!_isWriting) {
+				var packetName = _buffer.GetString(_sjis);
 				var packetID = _buffer.GetShort();
 				var packet = new APacket(packetName, packetID);
-				String a;
-				var b = ReadPValue(out a);
-				packet.SetFields(b.Hash);
+				packet.SetFields(ReadPValue(out _).Hash);
 				return packet;
-			} { 
+			} else {
 				return null;
 			}
 		}
 
 		public byte[] Close()
 		{
-			byte[] _data = null;
+			byte[] data = null;
 			if (_buffer!=null) {
-				if (_isWritting) {
-					//書き込んだデータを[_data]にぶち込む
+				if (_isWriting) {
+					//書き込んだデータを[data]にぶち込む
 					//ファイルサイズは、Readの形式と同じようにしとく．
-					_data = _buffer.ToArray();
+					data = _buffer.ToArray();
 					//ハッシュ生成とエンコードは失敗前提で最後にやるように処理順を変更
-					byte[] head = new byte[7];
-					var s_hash = BitConverter.GetBytes(cssys.XXHash.GetXXHash(_data));
+					byte[] head = new byte[HeaderSize];
+					var hash = BitConverter.GetBytes(cssys.XXHash.GetXXHash(data));
 					//マジックコード
 					head[0] = 0xbc;
 					head[1] = 0xde;
 					//ハッシュだけ最後に，少なくとも計算せねば確認に立たない．
 					//処理の効率化、メモリの無駄遣いが無い、も出来る。
-					head[3] = s_hash[0];
-					head[4] = s_hash[1];
-					head[5] = s_hash[2];
-					head[6] = s_hash[3];
+					head[3] = hash[0];
+					head[4] = hash[1];
+					head[5] = hash[2];
+					head[6] = hash[3];
 					//圧縮を行うかどうかで分岐
 					if (_useCompress) {
 						head[2] = 1;
 						//LZ4圧縮
-						_data = cssys.SLZ4.Compress(_data, false);
+						data = cssys.SLZ4.Compress(data, false);
 					} else {
 						head[2] = 0;
 					}
 					//ヘッダー情報を先頭に加えて返却させる
-					_data = cssys.BytesUtil.CatBytes(head, _data);
+					data = cssys.BytesUtil.CatBytes(head, data);
 				}
 			}
 			_buffer = null;
-			return _data;
+			return data;
 		}
 
 		protected void WritePValue(string name, PValue value)
@@ -159,7 +157,7 @@ namespace CsSCPOH
 			cssys.ByteBuffer wbf = _buffer;
 			if (name.Length > 0) {
 				wbf.PutBool(true); //入力値を書き込む．
-				wbf.PutString(name, s_sjis);
+				wbf.PutString(name, _sjis);
 			} else {
 				wbf.PutBool(false);
 			}
@@ -221,7 +219,7 @@ namespace CsSCPOH
 			//string name
 			cssys.ByteBuffer rbf = _buffer;
 			if (rbf.GetBool())
-				name = rbf.GetString(s_sjis);
+				name = rbf.GetString(_sjis);
 			else
 				name = null;
 

@@ -128,19 +128,19 @@ namespace CsSCPOH
 				case VType.Array:
 					if (type == typeof(PVArray)) _value = v;
 					else {
-						var bv = (IEnumerable)v;
-						var av = new CsSCPOH.PVArray();
-						foreach (var a1 in bv) av.Add(a1);
-						_value = av;
+						var items = (IEnumerable)v;
+						var array = new CsSCPOH.PVArray();
+						foreach (var item in items) array.Add(item);
+						_value = array;
 					}
 					break;
 				case VType.Hash:
 					if (type == typeof(PVHash)) _value = v;
 					else {
-						var bv = (Dictionary<string, System.Object>)v;
-						var av = new CsSCPOH.PVHash();
-						foreach (var a1 in bv) av.Add(a1.Key, a1.Value);
-						_value = av;
+						var items = (Dictionary<string, System.Object>)v;
+						var hash = new CsSCPOH.PVHash();
+						foreach (var item in items) hash.Add(item.Key, item.Value);
+						_value = hash;
 					}
 					break;
 				default:
@@ -384,7 +384,7 @@ namespace CsSCPOH
 		{
 			return _array[index].Double;
 		}
-		public new String GetString(int index)
+		public String GetString(int index)
 		{
 			return _array[index].String;
 		}
@@ -482,7 +482,7 @@ namespace CsSCPOH
 		{
 			return _hash[key].Double;
 		}
-		public new String GetString(string key)
+		public String GetString(string key)
 		{
 			return _hash[key].String;
 		}

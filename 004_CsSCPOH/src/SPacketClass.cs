@@ -113,7 +113,7 @@ namespace CsSCPOH
 		{
 			return this._fields[key].Double;
 		}
-		public new String GetString(string key)
+		public String GetString(string key)
 		{
 			return this._fields[key].String;
 		}
