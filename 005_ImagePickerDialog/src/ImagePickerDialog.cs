@@ -73,7 +73,7 @@ namespace ImagePickerDialog
         // 初期化
         void OnLoaded(object sender, RoutedEventArgs e)
         {
-            if ((_resources != null))
+            if (_resources != null)
             {
                 foreach (var item in _resources)
                 {
@@ -114,8 +114,7 @@ namespace ImagePickerDialog
                 Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog();
                 dialog.Title = "イメージ読み込み";
                 dialog.Filter = "画像ファイル|*.png;*.bmp;*.jpg;*.jpeg";
-                var ret = dialog.ShowDialog();
-                if (ret == true)
+                if (dialog.ShowDialog() == true)
                 {
                     URI = Resource.Uri(SPath.FromPath(dialog.FileName));
                     _image.Source = Image = new BitmapImage(URI);
@@ -162,9 +161,9 @@ namespace ImagePickerDialog
             }
             foreach (var uri in uris)
             {
-                var liItem = new Item();
-                liItem.ImageUri = uri;
-                _listItems.Add(liItem);
+                var listItem = new Item();
+                listItem.ImageUri = uri;
+                _listItems.Add(listItem);
             }
         }
 
