@@ -47,11 +47,11 @@ namespace CsCodeEncryptor
             }
             return null;
         }
-        public string GetDataString(string encodeing = null)
+        public string GetDataString(string encoding = null)
         {
             if(_data != null)
             {
-                return Encoding.GetEncoding(encodeing ?? "UTF-8").GetString(_data);
+                return Encoding.GetEncoding(encoding ?? "UTF-8").GetString(_data);
             }
             return null;
         }
@@ -222,26 +222,26 @@ namespace CsCodeEncryptor
         {
             if(_encData != null)
             {
-                var _encData = (byte[])this._encData.Clone();
+                var encData = (byte[])_encData.Clone();
                 var aesCrypt = CreateAesCrypt();
                 int last     = 12595025 - (sbyte)_key[16];
                 int rand     = (sbyte)_key[0];
-                for(int i = 0; i < _encData.Length - HeadSize; i++)
+                for(int i = 0; i < encData.Length - HeadSize; i++)
                 {
                     rand     = rand * last;
-                    last     ^= (sbyte)_encData[HeadSize + i];
-                    _encData[HeadSize + i] ^= (byte)rand;
+                    last     ^= (sbyte)encData[HeadSize + i];
+                    encData[HeadSize + i] ^= (byte)rand;
                 }
-                var bbf      = new ByteBuffer(_encData,0);
+                var bbf      = new ByteBuffer(encData,0);
                 var filesLen = bbf.GetInt();
                 var ver      = bbf.GetShort();
                 if(ver != Version)
                 {
                     return null;
                 }
-                var data    = bbf.GetByteArray(_encData.Length - HeadSize);
+                var data    = bbf.GetByteArray(encData.Length - HeadSize);
                 var newData = aesCrypt.Decrypt(data);
-                if((newData == null) || (newData != null && filesLen != newData.Length))
+                if(newData == null || filesLen != newData.Length)
                 {
                     return null;
                 }
@@ -261,9 +261,7 @@ namespace CsCodeEncryptor
                 iv[i] ^= (byte)last;
             }
 
-            var aesCrypt = new Crypto.AesCrypto(null) { IV = iv, Key = _key };
-
-            return aesCrypt;
+            return new Crypto.AesCrypto(null) { IV = iv, Key = _key };
         }
     }
 }
