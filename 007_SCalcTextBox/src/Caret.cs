@@ -237,7 +237,7 @@ namespace SCalcTextBox
     public class CharHitManager
     {
         private System.Text.StringBuilder _text;
-        private CharHit _chrhit = new CharHit();
+        private CharHit _charHit = new CharHit();
         private string _fontFace = "";
         private double _fontSize;
         private double _tw;
@@ -252,7 +252,7 @@ namespace SCalcTextBox
 
         public CharHit CharHit
         {
-            get { return _chrhit; }
+            get { return _charHit; }
         }
 
         public Size RenderSize
@@ -284,14 +284,14 @@ namespace SCalcTextBox
         public int UpdateCharHit(double x, double y)
         {
             String? text = _text.ToString();
-            double x1, x2, y2;
-            x1 = x;
-            y2 = y;
+            double startX, left, startY;
+            startX = x;
+            startY = y;
             int i = 0;
             double rw = _renderSize.Width;
             double rh = _renderSize.Height;
 
-            _chrhit.Clear();
+            _charHit.Clear();
             for (; i < text.Length; ++i)
             {
                 Char c = text[i];
@@ -303,31 +303,31 @@ namespace SCalcTextBox
                         c = '÷';
                 }
                 // Keeps the left edge of this character, since x moves on to its right edge.
-                x2 = x;
+                left = x;
                 string one = new string(c, 1);
                 Size size = GetTextSize(one);
                 if (x + size.Width > rw)
                 {
-                    x2 = x = x1;
+                    left = x = startX;
                     y += _th;
                     // Stops when more than half of the next line would fall below the render area;
                     // that line gets one box spanning to the right edge.
                     if (y + _th * 0.5 > rh)
                     {
-                        _chrhit.Add(x, y, rw - x, _th, i);
-                        _maxHeight = y - y2 + _th;
+                        _charHit.Add(x, y, rw - x, _th, i);
+                        _maxHeight = y - startY + _th;
                         return i;
                     }
                 }
                 x += size.Width;
 
-                _chrhit.Add(x2, y, x - x2, _th, i);
+                _charHit.Add(left, y, x - left, _th, i);
             }
 
             // An extra box from the end of the text to the right edge so clicks past the last
             // character map to text.Length.
-            _chrhit.Add(x, y, rw - x, _th, i);// 行末尾
-            _maxHeight = y - y2 + _th;
+            _charHit.Add(x, y, rw - x, _th, i);// 行末尾
+            _maxHeight = y - startY + _th;
             return 0;
         }
 

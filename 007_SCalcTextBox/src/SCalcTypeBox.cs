@@ -486,7 +486,7 @@ namespace SCalcTextBox
         /// </summary>
         protected void Setup()
         {
-            _charSize = GetTextSize("0");
+            _charSize = GetTextSize(BaseChar);
             double x = StartLeft;
             double y = StartTop;
             int n = 0;
