@@ -339,7 +339,7 @@ public class SConsoleInput : ISConsoleInput
                 {
                 if (sb.Length > 0)
                     {
-                    string path = Path.GetFileName(Path.GetFileName(beforeString));
+                    string path = Path.GetFileName(beforeString);
 
                     // Tab looks for the next match after the current one and wraps to the first
                     // match, so repeated Tab cycles through candidates.

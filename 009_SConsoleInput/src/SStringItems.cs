@@ -23,22 +23,22 @@ public class SStringItems
         _items = items
         .Select (v =>
             {
-            var items = v.Split(SConsoleInput.SeparatorChar);
+            var parts = v.Split(SConsoleInput.SeparatorChar);
             ++index;
             // The '*' is removed, and the data part as for any item. If several items start
             // with '*', the last one becomes the default.
-            if (items [0].StartsWith ('*'))
+            if (parts [0].StartsWith ('*'))
                 {
                 // Entries without a separator get null data, and these never match a non-null data
                 // filter in IsValid.
-                _dataList [index] = items.Length >= 2 ? items [1] : null;
+                _dataList [index] = parts.Length >= 2 ? parts [1] : null;
                 _defaultItemIndex = index;
-                return items [0].Substring (1);
+                return parts [0].Substring (1);
                 }
             else
                 {
-                _dataList [index] = items.Length >= 2 ? items [1] : null;
-                return items [0];
+                _dataList [index] = parts.Length >= 2 ? parts [1] : null;
+                return parts [0];
                 }
             })
         .ToArray ();
@@ -80,7 +80,7 @@ public class SStringItems
             {
             ++index;
             return v.Equals (input, StringComparison.OrdinalIgnoreCase) &&
-                (data == null || (data != null && data == _dataList[index]));
+                (data == null || data == _dataList[index]);
             }) == 1;
         }
     public override string ToString ()
