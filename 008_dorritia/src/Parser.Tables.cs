@@ -3,7 +3,7 @@
 // (see accompanying GPPGcopyright.rtf)
 
 // GPPG version 1.5.3, from dorritia.y: only the tables (and ScanBase) are kept from its output;
-// DoAction is Parser.3.cs and the rest of the parser is parser.2.cs and Parser.4.cs.
+// DoAction is Parser.Actions.cs and the rest of the parser is Parser.Initialize.cs and Parser.cs.
 
 using System.CodeDom.Compiler;
 using QUT.Gppg;

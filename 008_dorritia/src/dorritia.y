@@ -1,5 +1,5 @@
 /*
- * The grammar of dorritia (gppg). Its rules number exactly as the cases of Parser.3.cs's DoAction,
+ * The grammar of dorritia (gppg). Its rules number exactly as the cases of Parser.Actions.cs's DoAction,
  * which stays as it is: a rule has an action block here exactly where DoAction has a case, and the
  * mid-rule blocks stand where DoAction's mid-rule cases run. Only the tables that gppg builds from
  * this file are used, as Parser.Tables.cs (see README.md: they are generated with
