@@ -544,7 +544,7 @@ namespace dorritia
                     this.Debugger.CloseDebugger(false);
                     return null;
                 case "SelectFileView":
-                    int fileId = (int)packet.GetShort("userId");
+                    int fileId = packet.GetShort("userId");
                     // Order matters: SendFileText sets CurrentSourceFilePath, which SetMarks and
                     // SetFileBreakHit then read.
                     this.SendFileText( fileId, packet );
@@ -555,7 +555,7 @@ namespace dorritia
                     this.SetFileBreakHit();
                     return true;
                 case "SelectCallStackView":
-                    int callStackId = (int)packet.GetShort( "userId" );
+                    int callStackId = packet.GetShort( "userId" );
                     this.Debugger.SelectCallStack( callStackId );
                     return true;
                 case "UpdateMarks": {
@@ -570,7 +570,7 @@ namespace dorritia
                     this.Debugger.DebugSettingsManager.SaveSettings();
                     break;
                 case "UpdateWatch": {
-                        int id = (int)packet.GetShort("userId");
+                        int id = packet.GetShort("userId");
                         // Ids at or above InvalidWatchUserId belong to child rows of a watch and
                         // are ignored.
                         if (id < this.InvalidWatchUserId) {
@@ -581,8 +581,8 @@ namespace dorritia
                     }
                     break;
                 case "RemoveWatch":
-                    if ((int)packet.GetShort("userId") < this.InvalidWatchUserId) {
-                        this.Debugger.DebugSettingsManager.WatchExpressions.RemoveAt((int)packet.GetShort("userId"));
+                    if (packet.GetShort("userId") < this.InvalidWatchUserId) {
+                        this.Debugger.DebugSettingsManager.WatchExpressions.RemoveAt(packet.GetShort("userId"));
                         this.Debugger.SetWatchView();
                         this.Debugger.DebugSettingsManager.SaveSettings();
                     }

@@ -446,7 +446,7 @@ namespace dorritia {
 					var v = new SVariable(_interpreter.Script,exp,result);
 					vars.Add(v);
 				}else{
-					vars.Add(new SVariable(_script,exp,(object)DebugErrorString));
+					vars.Add(new SVariable(_script,exp,DebugErrorString));
 				}
 			}
 

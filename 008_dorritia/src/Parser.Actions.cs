@@ -703,7 +703,7 @@ namespace dorritia
 						// Defaults are attached in phase 1 because expressions are built only
 						// then. A false result only resets error recovery, and the function is
 						// still pushed.
-						if(!func.SetDefaultExpres(ValueStack[ValueStack.Depth-2].vrds.Select(v=>v.Default as SExpressionBase).ToArray())){
+						if(!func.SetDefaultExpres(ValueStack[ValueStack.Depth-2].vrds.Select(v=>v.Default).ToArray())){
 							yyerrok();
 						}
 						script.PushFunction(func);
@@ -742,7 +742,7 @@ namespace dorritia
 					}
 					else if(script.Phase==1){
 						SExpressionReferenceValue ret = (SExpressionReferenceValue)script.PopSyntax();
-						if(!ret.Value.Function.SetDefaultExpres(ValueStack[ValueStack.Depth-2].vrds.Select(v=>v.Default as SExpressionBase).ToArray())){
+						if(!ret.Value.Function.SetDefaultExpres(ValueStack[ValueStack.Depth-2].vrds.Select(v=>v.Default).ToArray())){
 							yyerrok();
 						}
 						script.PushFunction(ret.Value.Function);

@@ -305,7 +305,7 @@ namespace dorritia
 				{
 					if (_special >= SpecialVariable.Dol0) {
 						// The index cannot be negative here, because _special is at or above Dol0.
-						int index = (int)(_special - SpecialVariable.Dol0);
+						int index = _special - SpecialVariable.Dol0;
 						if (index < interpreter.Script.CurrentMatch.Groups.Count) {
 							return new SValue(interpreter.Script, interpreter.Script.CurrentMatch.Groups[index]);
 						}

@@ -98,7 +98,7 @@ namespace dorritia
 				if (!interpreter.Script.SCopy.ICloudDrive.CloudDrive.GetIFileUtil(file.FullPath).FindFirstFile(file.FullPath, true, subDirFlg,
 					delegate(SPath2 file, cssys.FileKind kind, bool isLastItem)
 					{
-						_initVariable.ActualVariable.Value = new FileObject(new SFile(_script, (string)(cssys.SPath)file), kind);
+						_initVariable.ActualVariable.Value = new FileObject(new SFile(_script, (string)file), kind);
 						try
 						{
 							_block.Run(interpreter);
