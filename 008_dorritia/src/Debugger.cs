@@ -70,7 +70,7 @@ namespace dorritia {
 			// CloseDebugger removes these same delegates, so keep the two lists matching.
 			script.OutputDelegateManager.AddNotifyDelegate(DebugConsoleWrite);
 			script.OutputDelegateManager.AddWarningDelegate(DebugConsoleWrite);
-			script.OutputDelegateManager.AddErrorDelegate(DebugcCnsoleErrorWrite);
+			script.OutputDelegateManager.AddErrorDelegate(DebugConsoleErrorWrite);
 
 			SetBreakPoints();
 		}
@@ -169,7 +169,7 @@ namespace dorritia {
 		internal void CloseDebugger(bool closeBridge = true){
 			_script.OutputDelegateManager.RemoveNotifyDelegate(DebugConsoleWrite);
 			_script.OutputDelegateManager.RemoveWarningDelegate(DebugConsoleWrite);
-			_script.OutputDelegateManager.RemoveErrorDelegate(DebugcCnsoleErrorWrite);
+			_script.OutputDelegateManager.RemoveErrorDelegate(DebugConsoleErrorWrite);
 
 			if(closeBridge) {
 				// With closeBridge false the bridge server keeps running; only the output hooks
@@ -425,10 +425,10 @@ namespace dorritia {
 		}
 
 		// デバッガースレッドから実行
-		internal void UpdateMarks(string sourcepFilePath,List<int> breakpoints,List<int> bookmarks){
+		internal void UpdateMarks(string sourceFilePath,List<int> breakpoints,List<int> bookmarks){
 			// The breakpoint set is rebuilt after saving, so the next Polling call sees the edited
 			// marks.
-			_debugSettingsManager.SetMarks(sourcepFilePath,breakpoints,bookmarks);
+			_debugSettingsManager.SetMarks(sourceFilePath,breakpoints,bookmarks);
 			_debugSettingsManager.SaveSettings();
 			SetBreakPoints();
 		}
@@ -679,7 +679,7 @@ namespace dorritia {
 			_output.Add("n:" + text);
 		}
 
-		protected void DebugcCnsoleErrorWrite(string text) {
+		protected void DebugConsoleErrorWrite(string text) {
 			_bridge.SendOutput(text + "\n",true);
 			_output.Add("e:" + text);
 		}

@@ -6,7 +6,7 @@ namespace dorritia
     {
         public const string DebuggerBreakId = "{DebuugerBreak}";
 
-        protected Exception excepiton;
+        protected Exception exception;
         protected string message;
         protected SyntaxBase syntax;
 
@@ -17,19 +17,19 @@ namespace dorritia
         }
         public DebuggerException( Exception e, SyntaxBase syntax, string format, params object[] args ) : this( syntax, format, args )
         {
-            this.excepiton = e;
+            this.exception = e;
         }
 
         /// <summary>
         /// Hides Exception.InnerException; the base property stays null because the exception is
         /// never passed to the base constructor.
         /// </summary>
-        public new Exception InnerException { get { return this.excepiton; } }
+        public new Exception InnerException { get { return this.exception; } }
         /// <summary>
         /// The wrapped exception's message is appended in parentheses, e.g. "bad token (Index was
         /// out of range)".
         /// </summary>
-        public override string Message { get { return this.excepiton != null ? this.message + " (" + this.excepiton.Message + ")" : this.message; } }
+        public override string Message { get { return this.exception != null ? this.message + " (" + this.exception.Message + ")" : this.message; } }
         public virtual SyntaxBase Syntax { get { return this.syntax;} }
         /// <summary>
         /// Line and Column come from the syntax node given at construction.

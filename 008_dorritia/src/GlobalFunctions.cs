@@ -60,8 +60,8 @@ namespace dorritia
             var parentScript = _script as Script;
             var newScript = new Script(parentScript, new string[] { });
             // The path is resolved against the parent's current directory.
-            var copyedPath = parentScript.SCopy.ConvertDestinationDriveDir(filePath, parentScript.CurrentDirectory);
-            newScript.SetScriptCodeFromFile(copyedPath, true);
+            var copiedPath = parentScript.SCopy.ConvertDestinationDriveDir(filePath, parentScript.CurrentDirectory);
+            newScript.SetScriptCodeFromFile(copiedPath, true);
             // デバッガーがアタッチされている場合は、新スクリプト側でアタッチすることは出来ません。
             var result = new SValue(newScript, new Dictionary<SValue, SValue>());
             // グローバル変数を追加

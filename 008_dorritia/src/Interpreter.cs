@@ -557,7 +557,7 @@ namespace dorritia
             };
         }
 
-        internal static SValue ConvertCoprocessToArray(Script script, SValue v, SyntaxBase syntaxBase, string errorMeesage)
+        internal static SValue ConvertCoprocessToArray(Script script, SValue v, SyntaxBase syntaxBase, string errorMessage)
         {
             // Turns a value into an array value. An enumerable system object is drained into a
             // list, keeping only the value of key/value pairs. If its GetEnumerator returns null,
@@ -607,7 +607,7 @@ namespace dorritia
             }
             if (syntaxBase != null)
             {
-                throw new DebuggerException(syntaxBase, errorMeesage, v.Type.ToString());
+                throw new DebuggerException(syntaxBase, errorMessage, v.Type.ToString());
             }
             return new SValue(script);
         }

@@ -689,7 +689,7 @@ namespace dorritia
 				{
 					if(script.Phase==0){
 						// Phase 0 stores only the parameter variables. Their defaults are added in
-						// phase 1 by SetDefaultExpres.
+						// phase 1 by SetDefaultExpressions.
 						SFunction func = new SFunction(script, ValueStack[ValueStack.Depth-4].str, ValueStack[ValueStack.Depth-2].vrds.Select(v=>v.Variable).ToList());
 						func.Location = LocationStack[LocationStack.Depth-4];
 						// PushFunction runs in both phases, so the function body is parsed with
@@ -703,7 +703,7 @@ namespace dorritia
 						// Defaults are attached in phase 1 because expressions are built only
 						// then. A false result only resets error recovery, and the function is
 						// still pushed.
-						if(!func.SetDefaultExpres(ValueStack[ValueStack.Depth-2].vrds.Select(v=>v.Default).ToArray())){
+						if(!func.SetDefaultExpressions(ValueStack[ValueStack.Depth-2].vrds.Select(v=>v.Default).ToArray())){
 							yyerrok();
 						}
 						script.PushFunction(func);
@@ -742,7 +742,7 @@ namespace dorritia
 					}
 					else if(script.Phase==1){
 						SExpressionReferenceValue ret = (SExpressionReferenceValue)script.PopSyntax();
-						if(!ret.Value.Function.SetDefaultExpres(ValueStack[ValueStack.Depth-2].vrds.Select(v=>v.Default).ToArray())){
+						if(!ret.Value.Function.SetDefaultExpressions(ValueStack[ValueStack.Depth-2].vrds.Select(v=>v.Default).ToArray())){
 							yyerrok();
 						}
 						script.PushFunction(ret.Value.Function);
@@ -1163,16 +1163,16 @@ namespace dorritia
 						// false here, unlike the true used for lambdas in action 68.
 						SExpressionReferenceValue ret = new SExpressionReferenceValue(new SValue(script, func){Location = LocationStack[LocationStack.Depth-3]}, false){Location = LocationStack[LocationStack.Depth-3]};
 						script.PushSyntax(ret);
-						SExpressionReferenceValue contru = new SExpressionReferenceValue(new SValue(script, "#CONSTRUCTOR#"), false);
+						SExpressionReferenceValue constructorKey = new SExpressionReferenceValue(new SValue(script, "#CONSTRUCTOR#"), false);
 						// The constructor is stored under the fixed key "#CONSTRUCTOR#", so a
 						// class has at most one. A second one is reported here in phase 0 and not
 						// stored.
-						if(script.CurrentHash.Elements.ContainsKey(contru)){
+						if(script.CurrentHash.Elements.ContainsKey(constructorKey)){
 							script.Notifies.OutError(LocationStack[LocationStack.Depth-4], "The constructor has been defined already.");
 							yyerrok();
 						}
 						else{
-							script.CurrentHash.Elements[contru] = ret;
+							script.CurrentHash.Elements[constructorKey] = ret;
 						}
 						//----
 						CurrentSemanticValue.expr = ret;
@@ -1401,7 +1401,7 @@ namespace dorritia
 						// This runs for any phase other than 0. It pops the tuple node pushed in
 						// phase 0, then attaches the source expression before Setup.
 						SExpressionTupleAssign exasn = (SExpressionTupleAssign)script.PopSyntax();
-						exasn.Expresssion = ValueStack[ValueStack.Depth-1].expr;
+						exasn.Expression = ValueStack[ValueStack.Depth-1].expr;
 						exasn.Setup();
 						CurrentSemanticValue.expr = exasn;
 					}

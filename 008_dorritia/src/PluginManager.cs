@@ -161,11 +161,11 @@ namespace dorritia
                             try {
                                 // Every type in the DLL that can be assigned to IPlugin is
                                 // instantiated; one DLL may contribute several plugins.
-                                var serbmCastObjects = sa.EnumSTypes()
+                                var pluginTypes = sa.EnumSTypes()
                                                     .Where(x => typeof(IPlugin).IsAssignableFrom(x.RefType))
                                                     .ToArray();
 
-                                foreach (cssys.SType st in serbmCastObjects)
+                                foreach (cssys.SType st in pluginTypes)
                                 {
                                     var plg = (st.CreateInstance() as IPlugin);
                                     if (plg != null)

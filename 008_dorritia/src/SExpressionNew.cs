@@ -76,12 +76,12 @@ namespace dorritia
                 SType[] argTypes = _args.Select(new Func<SExpressionBase, SType>((ex) => { return ex.ValueType; })).ToArray();
                 // The constructor is chosen by the static argument types, the same way GetResult
                 // chooses it.
-                bool bres = _systemObjectType.GetConstructor(argTypes) != null;
-                if (!bres)
+                bool hasConstructor = _systemObjectType.GetConstructor(argTypes) != null;
+                if (!hasConstructor)
                 {
                     _script.Notifies.OutError(this, "A type '%s' has no constructor (%s).", _systemObjectType.Name, new SysTypes(argTypes).ToString());
                 }
-                return bres;
+                return hasConstructor;
             }
             return true;
         }

@@ -95,7 +95,7 @@ namespace dorritia
 		//------------------------------------------------------------------------------------------------------------------
 
 		/// <summary>Get or set the expression.</summary>
-		public SExpressionBase Expresssion
+		public SExpressionBase Expression
 		{
 			get { return _expr; }
 			set { _expr = value; }

@@ -182,7 +182,7 @@ namespace dorritia
         /// defaults [null, e, null] report argument 3 (numbering is 1-based). The array is stored
         /// even when false is returned.
         /// </summary>
-        public bool SetDefaultExpres( SExpressionBase[] defaultExprs)
+        public bool SetDefaultExpressions( SExpressionBase[] defaultExprs)
         {
             _defaultExprs = defaultExprs;
             bool hasDefaultExpr = false;

@@ -94,13 +94,13 @@ namespace dorritia
             }
         }
 
-        public void SetCallLocation(SyntaxBase synatx)
+        public void SetCallLocation(SyntaxBase syntax)
         {
             // One save slot only: a second call before RestoreCallLocation overwrites the saved
             // location.
             _savedFilePath = _filePath;
             _savedLineNo = _lineNo;
-            var l = synatx.Location;
+            var l = syntax.Location;
             // Path.GetFullPath throws on an empty string, so an empty path is kept as "".
             _filePath = l.FilePath.Length>0? Path.GetFullPath(l.FilePath) : "";
             _lineNo = l.StartLine;

@@ -198,9 +198,9 @@ namespace dorritia
         /// <summary>
         /// When not strict, RuntimeEvaluate on either side matches any type.
         /// </summary>
-        public bool IsTypes(STypes types, bool isRistrict=true)
+        public bool IsTypes(STypes types, bool isStrict=true)
         {
-            if (isRistrict) return _type == types;
+            if (isStrict) return _type == types;
             return _type == types || _type == STypes.RuntimeEvaluate || types==STypes.RuntimeEvaluate;
         }
 

@@ -48,9 +48,9 @@ namespace dorritia
 			public Type classType;
 			public Type? extendClassType = null;
 
-			public ClassType(Type classTtpe, Type? extendClassType = null)
+			public ClassType(Type classType, Type? extendClassType = null)
 			{
-				this.classType = classTtpe;
+				this.classType = classType;
 				this.extendClassType = extendClassType;
 			}
 		}
