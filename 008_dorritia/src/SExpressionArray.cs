@@ -2,7 +2,6 @@ namespace dorritia
 {
 	using System.Collections.Generic;
 	using System.Linq;
-	using JArray = System.Collections.Generic.List<SValue>;
 
 	/// <summary>The array expression.</summary>
 	public class SExpressionArray : SExpressionBase
@@ -63,7 +62,7 @@ namespace dorritia
 			interpreter.LastSyntax = this;
 			// Elements are evaluated left to right into a fresh list on each evaluation. No
 			// elements give an empty array.
-			JArray array = _elements.Select(element => element.GetResult(interpreter)).ToList();
+			List<SValue> array = _elements.Select(element => element.GetResult(interpreter)).ToList();
 			SValue ret = new SValue(interpreter.Script, array);
 			// After evaluation the hint becomes the type of the built value.
 			_valueType = ret.Type;	// array{t}

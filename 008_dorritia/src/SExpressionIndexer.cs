@@ -1,7 +1,6 @@
 namespace dorritia
 {
-	using JArray = System.Collections.Generic.List<SValue>;
-	using JHash = System.Collections.Generic.Dictionary<SValue, SValue>;
+	using System.Collections.Generic;
 
 	/// <summary>The indexer expression.</summary>
 	public class SExpressionIndexer : SExpressionBase
@@ -135,7 +134,7 @@ namespace dorritia
 				}
 				case InnerType.Array:
 				{
-					JArray jarray = arrayValue.Array;
+					List<SValue> jarray = arrayValue.Array;
 					if (jarray == null) {
 						goto case InnerType.Hash;
 					}
@@ -155,7 +154,7 @@ namespace dorritia
 				}
 				case InnerType.Hash:
 				{
-					JHash hash = arrayValue.Hash;
+					Dictionary<SValue, SValue> hash = arrayValue.Hash;
 					if (hash == null) {
 						goto case InnerType.SystemObject;
 					}
@@ -200,7 +199,7 @@ namespace dorritia
 			{
 				case InnerType.Array:
 				{
-					JArray jarray = _array.GetResult(interpreter).Array;
+					List<SValue> jarray = _array.GetResult(interpreter).Array;
 					if (jarray == null) {
 						goto case InnerType.Hash;
 					}
@@ -230,7 +229,7 @@ namespace dorritia
 				}
 				case InnerType.Hash:
 				{
-					JHash hash = _array.GetResult(interpreter).Hash;
+					Dictionary<SValue, SValue> hash = _array.GetResult(interpreter).Hash;
 					if (hash != null) {
 						SValue index = _index.GetResult(interpreter);
 						// An existing entry is copied into in place, so other holders of that

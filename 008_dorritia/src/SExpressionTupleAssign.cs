@@ -4,7 +4,6 @@ using System.Linq;
 
 namespace dorritia
 {
-	using JArray = System.Collections.Generic.List<SValue>;
 
 	/// <summary>The tuple assign expression.</summary>
 	public class SExpressionTupleAssign : SExpressionBase
@@ -199,7 +198,7 @@ namespace dorritia
 						// may appear only once.
 						if (interpreter == null) {
 							if (_script.CurrentBlock.SearchVar(node.Id, false, Location) == null) {
-								SVariable var = new SVariable(_script, node.Id, new JArray());
+								SVariable var = new SVariable(_script, node.Id, new List<SValue>());
 								var.Location = node.Location;
 								node.Variable = var;
 								_variables.Add(var);
@@ -277,12 +276,12 @@ namespace dorritia
 			// elsewhere is not appended to. The record is emptied afterwards.
 			foreach (SVariable sv in _variables) {
 				if (sv.Type.IsTypes(STypes.Array, true)) {
-					sv.ActualVariable.Value = new JArray();	// Once delete to prevent pipe target.
+					sv.ActualVariable.Value = new List<SValue>();	// Once delete to prevent pipe target.
 				}
 			}
 			_variables.Clear();
 			
-			JArray srcArray = v.Array;
+			List<SValue> srcArray = v.Array;
 			switch (_tplasgType)
 			{
 				case TupleAssignType.CenterWild:
@@ -305,7 +304,7 @@ namespace dorritia
 		/// dummy or a wildcard array with an ending side after it, or after a wildcard array took
 		/// the rest.
 		/// </summary>
-		protected void SetStartingSide(Interpreter interpreter, JArray array)
+		protected void SetStartingSide(Interpreter interpreter, List<SValue> array)
 		{
 			int index = 0;
 			foreach (Node node in _definitions) {
@@ -318,7 +317,7 @@ namespace dorritia
 					{
 						case NodeType.Array:
 						{
-							JArray destAry = dest.Array;
+							List<SValue> destAry = dest.Array;
 							int count = node.Count == null ? 0 : node.Count.Value;
 							node.Count = null;
 							// Example: count 2 starting at index 1 of [1,2,3,4,5] takes 2 and 3,
@@ -369,7 +368,7 @@ namespace dorritia
 		/// keeps source order inside array destinations. Example: [*r, a, b] on [1,2,3,4] sets b=4,
 		/// a=3 and r=[1,2].
 		/// </summary>
-		protected void SetEndingSide(Interpreter interpreter, JArray array)
+		protected void SetEndingSide(Interpreter interpreter, List<SValue> array)
 		{
 			int index = array.Count - 1;
 			for (int i=_definitions.Length-1; i>=0; --i) {
@@ -383,7 +382,7 @@ namespace dorritia
 					{
 						case NodeType.Array:
 						{
-							JArray destAry = dest.Array;
+							List<SValue> destAry = dest.Array;
 							int count = node.Count == null ? 0 : node.Count.Value;
 							node.Count = null;
 							if (count > 0) {

@@ -1,5 +1,4 @@
 using System;
-using assembly = System.Reflection.Assembly;
 
 namespace dorritia
 {

@@ -3,7 +3,6 @@ using System;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using systype = System.Type;
 
 namespace dorritia
 {
@@ -38,8 +37,8 @@ namespace dorritia
 	public class SysType
 	{
 		private SType type;
-		private systype nativeType;
-		public SysType(systype nativeType)
+		private Type nativeType;
+		public SysType(Type nativeType)
 		{
 			this.nativeType = nativeType;
 			this.type = SType.GetType(this.nativeType);
@@ -56,7 +55,7 @@ namespace dorritia
 		}
 
 		public SType Type { get { return type; } }
-		public systype NativeType { get { return nativeType; } }
+		public Type NativeType { get { return nativeType; } }
 
 		public object ConvertValue(Script script, SValue svalue)
 		{
@@ -90,7 +89,7 @@ namespace dorritia
 	public class SysTypes
 	{
 		private SysType[] types;
-		public SysTypes(params systype[] nativeTypes)
+		public SysTypes(params Type[] nativeTypes)
 		{
 			types = nativeTypes.Select((type) =>
 			{
@@ -126,7 +125,7 @@ namespace dorritia
 			}
 			for(; i < argumentCount; i++)
 			{
-				objs[i] = systype.Missing;
+				objs[i] = Type.Missing;
 			}
 			return objs;
 		}
