@@ -21,7 +21,7 @@ namespace dorritia
         protected SVariable _args;
         protected SStack _globalStack;
         protected Stack<SStack> _stacks = new Stack<SStack>();
-        protected Stack<Stack<SStack>> _saveRambdaStacks = new Stack<Stack<SStack>>();
+        protected Stack<Stack<SStack>> _saveLambdaStacks = new Stack<Stack<SStack>>();
         protected Stack<SFunction> _functionStack = new Stack<SFunction>();
         protected Stack<Coprocess> _coprocesses = new Stack<Coprocess>();
         protected int _lastCommandExit;
@@ -285,7 +285,7 @@ namespace dorritia
         {
             // The previous list is saved whole, and each block in the new list is pointed at its
             // stack there.
-            _saveRambdaStacks.Push(_stacks);
+            _saveLambdaStacks.Push(_stacks);
             _stacks = stacks;
             BindBlocks(stacks);
         }
@@ -304,9 +304,9 @@ namespace dorritia
 
         internal void PopLambdaStacks()
         {
-            if (_saveRambdaStacks.Count > 0)
+            if (_saveLambdaStacks.Count > 0)
             {
-                _stacks = _saveRambdaStacks.Pop();
+                _stacks = _saveLambdaStacks.Pop();
             }
             else
             {
@@ -429,7 +429,7 @@ namespace dorritia
         /// 現在のスタックリストをコピーします
         /// </summary>
         /// <returns>現時点のコールスタックのコピー</returns>
-        internal Stack<SStack> CopyRambdaStacks()
+        internal Stack<SStack> CopyLambdaStacks()
         {
             // Clones stacks from the top down to and including the nearest function block,
             // stopping before the global block. Returns null when the top stack is global.

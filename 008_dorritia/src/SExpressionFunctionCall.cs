@@ -343,7 +343,7 @@ namespace dorritia
                 // It call a script functionl. A method reached through a member reference (called
                 // by its name alone) runs on the object that the reference reads from.
                 SValue thisValue = (_funcExpr as SExpressionPropertyReference)?.ThisExpression?.GetResult(interpreter) ?? _thisValue;
-                SValue result = function.CallFunction(interpreter, arguments, thisValue, funcValue.RambdaStacks);
+                SValue result = function.CallFunction(interpreter, arguments, thisValue, funcValue.LambdaStacks);
                 _valueType = result.Type;
                 return result;
             }

@@ -8,7 +8,7 @@ namespace dorritia
 		/// stored value itself is never handed out.
 		/// </summary>
 		protected SValue _value;
-		protected bool _isRambdaExpr;
+		protected bool _isLambdaExpr;
 
 		//-------------------------------------------------------------------------------------------------------
 		//	Constructor/Destructor
@@ -16,12 +16,12 @@ namespace dorritia
 
 		/// <summary>Initialize a new instance.</summary>
 		/// <param name="value">The value.</param>
-		/// <param name="isRambdaExpr">The rambda expression flag.</param>
-		public SExpressionReferenceValue(SValue value, bool isRambdaExpr=false) : base(ExpressionType.ReferenceValue)
+		/// <param name="isLambdaExpr">The lambda expression flag.</param>
+		public SExpressionReferenceValue(SValue value, bool isLambdaExpr=false) : base(ExpressionType.ReferenceValue)
 		{
 			_value = value;
 			_valueType = _value.Type;
-			_isRambdaExpr = isRambdaExpr;
+			_isLambdaExpr = isLambdaExpr;
 		}
 
 		/// <summary>Get the value.</summary>
@@ -82,9 +82,9 @@ namespace dorritia
 			}
 			// A lambda used as a lambda expression carries a copy of the interpreter's current
 			// lambda stacks, taken anew on each evaluation.
-			if (_isRambdaExpr && vty.IsTypes(STypes.Function, true) && _value.Function.IsLambda) {
+			if (_isLambdaExpr && vty.IsTypes(STypes.Function, true) && _value.Function.IsLambda) {
 				return new SValue(interpreter.Script, _value){
-					RambdaStacks = interpreter.CopyRambdaStacks(),
+					LambdaStacks = interpreter.CopyLambdaStacks(),
 					IsStatic = IsStatic,
 				};
 			}

@@ -38,7 +38,7 @@ namespace dorritia
         /// <summary>
         /// Every lambda gets this same name. IsConstructor tests the name against ConstructorName.
         /// </summary>
-        public const string RambdaName = "#RAMBDA#";
+        public const string LambdaName = "#RAMBDA#";
         public const string ConstructorName = "#CONSTRUCTOR#";
 
         private List<SVariable> _args;
@@ -137,7 +137,7 @@ namespace dorritia
         public SFunction(Script script, List<SVariable> args)
         {
             _script = script;
-            _name = RambdaName;
+            _name = LambdaName;
             _isLambda = true;
             _isProperty = false;
             _args = args;
@@ -372,9 +372,9 @@ namespace dorritia
             return CallFunctionImpl(interpreter, null, thisValue, null);
         }
 
-        internal SValue CallFunction(Interpreter interpreter, SValue[] args, SValue thisValue, Stack<SStack> rambdaStacks = null)
+        internal SValue CallFunction(Interpreter interpreter, SValue[] args, SValue thisValue, Stack<SStack> lambdaStacks = null)
         {
-            return CallFunctionImpl(interpreter, args, thisValue, rambdaStacks);
+            return CallFunctionImpl(interpreter, args, thisValue, lambdaStacks);
         }
 
         /// <summary>
@@ -382,11 +382,11 @@ namespace dorritia
         /// current stack, and _coprocessInterpreter is set before PushFunctionState, which reads
         /// it.
         /// </summary>
-        protected SValue CallFunctionImpl(Interpreter interpreter, SValue[] args, SValue thisValue, Stack<SStack> rambdaStacks)
+        protected SValue CallFunctionImpl(Interpreter interpreter, SValue[] args, SValue thisValue, Stack<SStack> lambdaStacks)
         {
-            if (rambdaStacks != null)
+            if (lambdaStacks != null)
             {
-                interpreter.PushLambdaStacks(rambdaStacks);
+                interpreter.PushLambdaStacks(lambdaStacks);
             }
             SyntaxBase last = interpreter.LastSyntax;
             SStack stack = interpreter.CurrentStack;
@@ -425,7 +425,7 @@ namespace dorritia
                     PopFunctionState();
                     _thisValue = outerThisValue;
                     stack.RestoreCallLocation();
-                    if (rambdaStacks != null)
+                    if (lambdaStacks != null)
                     {
                         interpreter.PopLambdaStacks();
                     }
@@ -439,7 +439,7 @@ namespace dorritia
                     PopFunctionState();
                     _thisValue = outerThisValue;
                     stack.RestoreCallLocation();
-                    if (rambdaStacks != null)
+                    if (lambdaStacks != null)
                     {
                         interpreter.PopLambdaStacks();
                     }
@@ -457,7 +457,7 @@ namespace dorritia
             {
                 // The lambda stacks pushed above are popped here and handed to the Coprocess
                 // instead.
-                if( rambdaStacks != null)
+                if( lambdaStacks != null)
                 {
                     interpreter.PopLambdaStacks();
                 }
@@ -465,7 +465,7 @@ namespace dorritia
                 var coprocessThisValue = _thisValue;
                 // Returns the Coprocess value at once. The body runs later in RunWithCoprocess.
                 Coprocess coprocess = null;
-                coprocess = new Coprocess(new ThreadStart(() => RunWithCoprocess(coprocess, args, coprocessThisValue)), this, interpreter, rambdaStacks);
+                coprocess = new Coprocess(new ThreadStart(() => RunWithCoprocess(coprocess, args, coprocessThisValue)), this, interpreter, lambdaStacks);
 
                 coprocess.IsPropertySetter = _isProperty && args != null;
                 coprocess.Start();
@@ -553,13 +553,13 @@ namespace dorritia
         /// <summary>
         /// Call system function from script function.
         /// </summary>
-        internal SValue CallScriptFunction(Interpreter interpreter, SValue[] args, SValue thisValue, Stack<SStack> rambdaStacks = null)
+        internal SValue CallScriptFunction(Interpreter interpreter, SValue[] args, SValue thisValue, Stack<SStack> lambdaStacks = null)
         {
             if( interpreter.Debugger != null)
             {
                 interpreter.Debugger.IsInSystemFunction = true;
             }
-            SValue ret = CallFunctionImpl(interpreter, args, thisValue, rambdaStacks);
+            SValue ret = CallFunctionImpl(interpreter, args, thisValue, lambdaStacks);
             if( interpreter.Debugger != null)
             {
                 interpreter.Debugger.IsInSystemFunction = false;

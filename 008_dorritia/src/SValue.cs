@@ -34,7 +34,7 @@ namespace dorritia
         /// in _value. Any assignment through Value or CopyFrom resets it to null.
         /// </summary>
         protected SExpressionBase[] _expressions;
-        protected Stack<SStack> _rambdaStacks;
+        protected Stack<SStack> _lambdaStacks;
 
         public SValue(Script script)
         {
@@ -69,10 +69,10 @@ namespace dorritia
             set
             {
                 // Assigning through Value always drops any interpolation expressions and the
-                // _rambdaStacks of a function. Code that needs those must restore them after the
+                // _lambdaStacks of a function. Code that needs those must restore them after the
                 // assignment, as CastTo does.
                 _expressions = null;
-                _rambdaStacks = null;
+                _lambdaStacks = null;
                 // A null assignment keeps the previous _type. An Array value set to null still
                 // reports Array, and every getter returns its empty default because each checks
                 // _value before the type.
@@ -250,7 +250,7 @@ namespace dorritia
                         }
                         break;
                     case STypes.RuntimeEvaluate:
-                        // The value is itself an SValue, and its type, value and _rambdaStacks
+                        // The value is itself an SValue, and its type, value and _lambdaStacks
                         // replace this one's.
                         CopyFrom((SValue)value);
                         break;
@@ -306,7 +306,7 @@ namespace dorritia
         public void CopyFrom(SValue v)
         {
             _expressions = null;
-            _rambdaStacks = null;
+            _lambdaStacks = null;
             _type = v._type;
             // A negative start line means this value has no source location yet, so it takes the
             // source's location. A location it already has is kept.
@@ -318,9 +318,9 @@ namespace dorritia
             {
                 switch (_type.Type)
                 {
-                    // A function is copied together with its _rambdaStacks, because CallFunction
+                    // A function is copied together with its _lambdaStacks, because CallFunction
                     // needs those stacks to run it.
-                    case STypes.Function: _rambdaStacks = v._rambdaStacks; _value = v._value; break;
+                    case STypes.Function: _lambdaStacks = v._lambdaStacks; _value = v._value; break;
                     // An interpolated source is evaluated here into a plain string, so the copy
                     // holds a fixed snapshot of the text. It no longer re-evaluates the embedded
                     // expressions.
@@ -345,7 +345,7 @@ namespace dorritia
         }
 
         /// <summary>
-        /// Copies only the raw value. Type, expressions and _rambdaStacks stay as they were.
+        /// Copies only the raw value. Type, expressions and _lambdaStacks stay as they were.
         /// </summary>
         public void SetValueFrom(SVariable s)
         {
@@ -358,21 +358,21 @@ namespace dorritia
         }
 
         /// <summary>
-        /// Only script functions can be called, and their _rambdaStacks go with the call. Any other
+        /// Only script functions can be called, and their _lambdaStacks go with the call. Any other
         /// kind throws InvalidOperationException.
         /// </summary>
         public SValue CallFunction(Interpreter interpreter, SValue[] args, SValue thisValue)
         {
             if (_type.IsTypes(STypes.Function))
             {
-                return Function.CallScriptFunction(interpreter, args, thisValue, _rambdaStacks);
+                return Function.CallScriptFunction(interpreter, args, thisValue, _lambdaStacks);
             }
             throw new InvalidOperationException("This value is not a function, and a function call is failure.");
         }
 
-        internal Stack<SStack> RambdaStacks
+        internal Stack<SStack> LambdaStacks
         {
-            get { return _rambdaStacks; }
+            get { return _lambdaStacks; }
             // Only a Function value may receive stacks. Any other type throws.
             set
             {
@@ -380,7 +380,7 @@ namespace dorritia
                 {
                     throw new InvalidOperationException("The RambdaStacks property should not be set type '" + _type.Type.ToString() + "'.");
                 }
-                _rambdaStacks = value;
+                _lambdaStacks = value;
             }
         }
 
@@ -1400,19 +1400,19 @@ namespace dorritia
                     }
                     break;
                 case STypes.Hash: c = this.Hash; break;
-                case STypes.Function: c = this.Function; stacks = this._rambdaStacks; break;
+                case STypes.Function: c = this.Function; stacks = this._lambdaStacks; break;
                 case STypes.Regex: c = this.Regex; break;
                 case STypes.SystemFunction: c = this.SystemFunction; break;
                 case STypes.SystemFunctions: c = this.SystemFunctions; break;
                 case STypes.SystemObject: c = this.SystemObject; break;
                 case STypes.Null:
-                case STypes.RuntimeEvaluate: c = this.Value; stacks = this._rambdaStacks; break;
+                case STypes.RuntimeEvaluate: c = this.Value; stacks = this._lambdaStacks; break;
                 default:
                     throw new DebuggerException(this, "A type %s can not cast a type %s.", _type.ToString(), type.ToString());
             }
             // The object initializer runs after the constructor, whose Value setter clears
-            // _rambdaStacks. Only this order lets a cast function keep its stacks.
-            return new SValue(script, c) { _rambdaStacks = stacks };
+            // _lambdaStacks. Only this order lets a cast function keep its stacks.
+            return new SValue(script, c) { _lambdaStacks = stacks };
         }
 
         /// <summary>
