@@ -41,7 +41,7 @@ namespace dorritia
         /// <summary>
         /// Next packet ID.
         /// </summary>
-        private short _packetNextId = 32767;
+        private short _packetNextId = short.MaxValue;
         /// <summary>
         /// Variable Dictionary.
         /// </summary>
@@ -65,7 +65,7 @@ namespace dorritia
         /// <summary>
         /// Invalid user ID in the watch table.
         /// </summary>
-        protected int InvalidWatchUserId = 32767;
+        protected int InvalidWatchUserId = short.MaxValue;
         /// <summary>
         /// The last source file path at the break.
         /// </summary>
@@ -339,16 +339,16 @@ namespace dorritia
         /// <summary>
         /// Set up a call stack.
         /// </summary>
-        /// <param name="callStackes"> Call stack to show </param>
-        public void SetCallStacksViewSetItems( List<DebugStack> callStackes )
+        /// <param name="callStacks"> Call stack to show </param>
+        public void SetCallStacksViewSetItems( List<DebugStack> callStacks )
         {
             var tableItems = new PTableItems();
             tableItems.PacketName = "CallStacksViewSetItems";
 
-            // Row ids are positions in callStackes; SelectCallStackView hands the chosen id back
+            // Row ids are positions in callStacks; SelectCallStackView hands the chosen id back
             // to Debugger.SelectCallStack.
             int nextId = 0;
-            foreach (var callStack in callStackes) {
+            foreach (var callStack in callStacks) {
                 var tableItem = new PTableItem( nextId++ );
                 tableItems.AddItem( tableItem );
                 tableItem.AddColumn( 0, callStack.ToString() );

@@ -11,7 +11,7 @@ namespace dorritia {
 	public class Debugger:IBridgeServer {
 
 		/// <summary>
-		/// Stored in a watch variable when its expression gives no result; AddDubugVeriable shows
+		/// Stored in a watch variable when its expression gives no result; AddDebugVariable shows
 		/// it as "[Error]". The embedded NUL characters keep an ordinary script string from
 		/// matching it by accident.
 		/// </summary>
@@ -27,7 +27,7 @@ namespace dorritia {
 		/// </summary>
 		protected int _level;
 		protected bool _stepEnd;
-		protected bool _noSetpOut;
+		protected bool _noStepOut;
 		protected bool _isInSystemFunction;
 		protected bool _skipBreakPoint;
 		protected BridgeServer _bridge;
@@ -227,10 +227,10 @@ namespace dorritia {
 		internal void Polling(SyntaxBase syntax,int levelUpDown,bool isCoprocessing=false) {
 			if(_bridge.IsEnd) { return; }
 			if(levelUpDown < 0) {
-				_noSetpOut = true;
+				_noStepOut = true;
 			}
 			else {
-				_noSetpOut = false;
+				_noStepOut = false;
 			}
 
 			// A breakpoint met in a system function is handled here alone: the first is skipped,
@@ -380,7 +380,7 @@ namespace dorritia {
 			// This exception is how Stop interrupts the running script from the paused point.
 			if(_operation == DebugOperation.Stop) {
 				//強制停止
-				throw new DebuggerException(syntax,"{DebuugerBreak}");
+				throw new DebuggerException(syntax,DebuggerException.DebuggerBreakId);
 			}
 		}
 
@@ -531,12 +531,12 @@ namespace dorritia {
 		protected List<DebugVariable> AddDebugVariables(List<SVariable> vars) {
 			List<DebugVariable> rvars = new List<DebugVariable>();
 			foreach(var variable in vars) {
-				AddDubugVeriable(rvars,variable.Name,variable);
+				AddDebugVariable(rvars,variable.Name,variable);
 			}
 			return rvars;
 		}
 
-		protected void AddDubugVeriable(List<DebugVariable> rvars,string id,SValue v) {
+		protected void AddDebugVariable(List<DebugVariable> rvars,string id,SValue v) {
 			if(v == null || v.Value == null) {
 				rvars.Add(new DebugVariable(id,"","null"));
 				return;
@@ -603,7 +603,7 @@ namespace dorritia {
 
 			int index=0;
 			foreach(var item in vars){
-				AddDubugVeriable(rvars,index.ToString(),item);
+				AddDebugVariable(rvars,index.ToString(),item);
 				index++;
 			}
 		}
@@ -612,7 +612,7 @@ namespace dorritia {
 			List<DebugVariable> rvars = hash.Children;
 
 			foreach(var item in vars) {
-				AddDubugVeriable(rvars,item.Key.ToString(),item.Value);
+				AddDebugVariable(rvars,item.Key.ToString(),item.Value);
 			}
 		}
 
@@ -647,7 +647,7 @@ namespace dorritia {
 				break;
 				case "Stepout":
 					//出るボタン
-					_operation = _noSetpOut ? DebugOperation.Run : DebugOperation.StepOut;
+					_operation = _noStepOut ? DebugOperation.Run : DebugOperation.StepOut;
 					_bridge.SetDebugRun(true);
 				break;
 				case "Pause":

@@ -394,7 +394,7 @@ namespace dorritia
             catch (DebuggerException n)
             {
                 // This text must match the message used where the break is thrown.
-                if (n.Message == "{DebuugerBreak}")
+                if (n.Message == DebuggerException.DebuggerBreakId)
                 {
                     // デバッガーを終了
                     this.EndDebugger();

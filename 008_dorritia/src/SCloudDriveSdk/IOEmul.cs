@@ -70,11 +70,11 @@ namespace SCloudDriveSdk
                 var dirs = Directory.EnumerateDirectories((string)p, "*", SearchOption.TopDirectoryOnly);
                 int dindex = 0;
                 int dlast = dirs.Count() - 1;
-                foreach(var subDir2 in dirs)
+                foreach(var subDirPath in dirs)
                 {
 				    // With 2 folders and no files, dlast is 1 and flast is -1, so only the second
 				    // folder gets true.
-				    var rv = action(SPath2.FromPath(subDir2, null), cssys.FileKind.Directory, (dindex++ >= dlast && flast < 0));
+				    var rv = action(SPath2.FromPath(subDirPath, null), cssys.FileKind.Directory, (dindex++ >= dlast && flast < 0));
 					++count;
 					if(rv == cssys.FindFirstFileReturn.Quit) { _quit = true; return count; }
 					if(rv == cssys.FindFirstFileReturn.FileFound)
@@ -92,12 +92,12 @@ namespace SCloudDriveSdk
 						{
 							// The same file filter is carried into every subfolder. Folders
 							// themselves are always listed with "*".
-							var rlen2 = FindFirstFile(Path.Combine(subDir2, wildcard), procDir, subDir, action, false);
-						    if(rlen2 != null)
+							var subCount = FindFirstFile(Path.Combine(subDirPath, wildcard), procDir, subDir, action, false);
+						    if(subCount != null)
 						    {
-							    count += rlen2.Value;
+							    count += subCount.Value;
 						    }
-						    if(_quit) return rlen2 == null ? null : count;
+						    if(_quit) return subCount == null ? null : count;
 						}
                     }
                 }
