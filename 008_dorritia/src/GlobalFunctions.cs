@@ -71,8 +71,8 @@ namespace dorritia
                 // are read as strings.
                 newScript.AddGlobalVariable(new SVariable(newScript, g.Key.String, g.Value));
             }
-            var even = newScript.Parse();
-            if (even != 0)
+            var errorCount = newScript.Parse();
+            if (errorCount != 0)
             {
                 // 文法エラー
                 result.Hash[new SValue(newScript, "success")] = new SValue(newScript, false);
